@@ -1,0 +1,13 @@
+namespace ObvaRo.FlashLib
+{
+    public class NResponse
+    {
+
+        public NResponse()
+        {
+        }
+        public int Status { get; set; }
+        public byte[] Data { get; set; }
+        public int Error { get; set; }
+    }
+}

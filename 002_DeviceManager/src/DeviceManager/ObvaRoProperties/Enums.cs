@@ -1,0 +1,17 @@
+namespace ObvaRo.DeviceManager.ObvaRoProperties {
+    public class Enums {
+        internal enum HwFwProp {
+            MODULATED_FREQUENCY_OFFSET,
+            IDLE_MODE,
+            IDLE_MODE_DISABLED, LOW, MEDIUM, HIGH,
+            GLOBAL_DEVICE_NAME, DEVICE_TIME, DEVICE_DATE, SET_CLOCK_AUTOMATICALLY,
+            SET_LED_COLOUR, SET_LED_BRIGHTNESS,
+            XMOS_FIRMWARE_DOWNLOAD, TI_TIVA_FIRMWARE_DOWNLOAD, TI_CC_FIRMWARE_DOWNLOAD
+        }
+        
+        internal enum HwFwPropCat {
+            DEVICE_INFORMATION, GLOBAL_CONFIGURATION, LED_MODE, IR_OUTPUT_DAC_MAPPING, IR_OUTPUT_DAC_LIMITS,
+            NETWORK_INFORMATION, MODULE_INFORMATION
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace ObvaRo.DeviceManager
+{
+    public class ValueConverters
+    {
+    }
+}

@@ -1,0 +1,4 @@
+namespace ObvaRo.DeviceManager.ObvaRoProperties.Attributes
+{
+    public delegate void PropertyAttributesProvider(PropertyAttributes propertyAttributes);       
+}

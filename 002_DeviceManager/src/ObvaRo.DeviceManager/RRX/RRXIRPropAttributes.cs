@@ -1,0 +1,5 @@
+namespace ObvaRo.DeviceManager.RRX
+{
+    public enum rrxIrIOPropCat {SignalCaptureParameters }
+    public enum rrxIrIOProp { SignalMemorySize, NoofPeriodsForModFreq, LengthDelta, EndofSignalTimeout, MinimumPauseSize }
+}
