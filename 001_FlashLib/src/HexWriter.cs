@@ -103,7 +103,7 @@ namespace ObvaRo.FlashLib
             {
                 ushort addrStart = (ushort)((recs[i].addr[0] << 8) + recs[i].addr[1]);
 
-                if (recs[i].recordType == 0 && recs[i + 1].recordType == 0)
+                if (recs[i].recordType == 0 && i + 1 < recs.Count && recs[i + 1].recordType == 0)
                 {
                     ushort addrNext = (ushort)((recs[i + 1].addr[0] << 8) + recs[i + 1].addr[1]);
                     if ((addrNext == addrStart + recs[i].len) && ((addrStart / 0x8000) == (addrNext / 0x8000)))

@@ -149,7 +149,7 @@ namespace ObvaRo.FlashLib
                     "Warning - Extra data at end of source ignored.", FlashLibDefs.flashLibTraceCategory);
             }
 
-            byte[] sizeBytes = BitConverter.GetBytes(data.Length);
+            byte[] sizeBytes = BitConverter.GetBytes(8192);
             NResponse result = client.Write(NativeMessageType.FLASHLIB_WRITE_CONFIG, sizeBytes);
 
             if (result.Status != 1)
@@ -157,7 +157,7 @@ namespace ObvaRo.FlashLib
                 throw new Exception(String.Format("Write failed. (Status={0})", result.Status));
             }
 
-            int bytesRemaining = data.Length;
+            int bytesRemaining = 8192;
             int dataIndex = 0;
 
             do

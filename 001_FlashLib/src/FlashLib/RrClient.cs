@@ -51,7 +51,7 @@ namespace ObvaRo.FlashLib {
         private void Connect()
         {
             var device = flashLibDevice as IObvaRo;
-            if (device != null && device.IsConnected == false)
+            if (device != null && device.IsConnected() == false)
             {
                 device.Connect();
                 this.manageConnection = true;
