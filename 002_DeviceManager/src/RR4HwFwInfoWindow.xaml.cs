@@ -2,7 +2,7 @@ using FontAwesome.WPF;
 using ObvaRo.DeviceManager.FirmwareInstall;
 using ObvaRo.DeviceManager.IPDialogs;
 using ObvaRo.DeviceManager.ObvaRoProperties;
-using ObvaRo.DeviceManager.ObvaRoProperties.Enums;
+using static ObvaRo.DeviceManager.ObvaRoProperties.Enums;
 using ObvaRo.DeviceManager.Structs;
 using ObvaRo.DeviceManager.TitleBar;
 using ObvaRo.FlashLib.FirmwareService;
@@ -259,6 +259,7 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
         }
 
         private void UcResetButtonClick(object sender, RoutedEventArgs e) {
+            if (!this.ObvaRo4.LocationInformation.IsFactoryMode) this.StopCommTest();
             Task.Run(this.UcResetHandler);
             this.DeviceReset = true;
             this.CloseDlg();
@@ -388,7 +389,7 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
 
         private void FwUpdate(FirmwareInstallation.FileFormat fileFormat) {
             switch (fwUpdateSource) {
-                case OptionValues.FwUpdateSourceType.ZipFile:
+                case OptionValues.FwUpdateSourceType.DIRECTORY:
                     var fileDialog = new OpenFileDialog {
                         Filter = $"Zip {fileFormat} files|{FirmwareVersionUtil.GetFilePrefix(this.devProps.ProductDescriptor.Pid, this.devProps.IsSecondary)}" + $".*.{fileFormat}.zip",
                         RestoreDirectory = true,
@@ -424,7 +425,7 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
             }
             var propItems = (HwFwPropertyItems) this.propLv.ItemsSource;
             if (this.devProps.ProductDescriptor.Pid == ProductDescriptor.ProductId.BT && this.devProps.IsSecondary) {
-                var fwItem = propItems.SingleOrDefault(i => i.PropType == RRProp.PropTypeEnum.ReadOnly && i.Prop.Equals("TI CC Firmware Version:"));
+                var fwItem = propItems.SingleOrDefault(i => i.PropType == RRProp.PropTypeEnum.ReadOnly && i.Prop.Equals("TI CC Firmware Version:") && i.PropCat == $"Module Information: {this.devProps.ModuleId}");
                 if (fwItem == null) {
                     return;
                 }
@@ -434,8 +435,8 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
                 fwItem.PropValue = tiDeviceInfo.TiFirmwareVersion;
             }
             else {
-                var primaryChip = module.ModuleType switch {Module.ModuleType.XS => "XMOS", Module.ModuleType.TI => "TI TIVA", _ => "Unknown"};
-                var fwItem = propItems.SingleOrDefault(i => i.PropType == RRProp.PropTypeEnum.ReadOnly && i.Prop.Equals($"{primaryChip} Firmware Version:"));
+                var primaryChip = module.ModuleType switch {Module.ModuleType.XMOS => "XMOS", Module.ModuleType.TI_TIVA => "TI TIVA", _ => "Unknown"};
+                var fwItem = propItems.SingleOrDefault(i => i.PropType == RRProp.PropTypeEnum.ReadOnly && i.Prop.Equals($"{primaryChip} Firmware Version:") && i.PropCat == $"Module Information: {this.devProps.ModuleId}");
                 if (fwItem == null) {
                     return;
                 }
@@ -453,7 +454,7 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
         }
 
         private void PropButtonClick(object sender, RoutedEventArgs e) {
-            this.propLvRow = this.propLv.SelectedItem as RRProp;
+            this.propLvRow = ((FrameworkElement) sender).DataContext as RRProp;
             if (this.propLvRow == null) {
                 return;
             }
@@ -610,7 +611,7 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
                             break;
                         case HwFwProp.DEVICE_DATE:
                             var date = Convert.ToDateTime(item.PropValue);
-                            string[] dateArray = date.Date.ToString("yy/MM/dd").Split('/');
+                            string[] dateArray = date.Date.ToString("yy/MM/dd", System.Globalization.CultureInfo.InvariantCulture).Split('/');
                             this.rr4XSHwFwProps.Clock = new[] {this.rr4XSHwFwProps.Clock[0], this.rr4XSHwFwProps.Clock[1], this.rr4XSHwFwProps.Clock[2], byte.Parse(dateArray[2]), byte.Parse(dateArray[1]), byte.Parse(dateArray[0])};
                             this.deviceDateTimeError = false;
                             break;
@@ -639,7 +640,7 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
                             if (this.ObvaRo4 is ObvaRo4USBImpl) {
                                 str = "USB IRNetBox - ";
                             }
-                            this.Title = $"{str}{this.rr4XSHwFwProps.DeviceName}: Hardware/Firmware Info";
+                            this.WinTitleBar.WinIconAndTitle.TitleTextBlock.Text = this.Title = $"{str}{this.rr4XSHwFwProps.DeviceName}: Hardware/Firmware Info";
                             break;
                     }
                     break;
@@ -662,7 +663,7 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
                     break;
                 case HwFwPropCat.GLOBAL_CONFIGURATION:
                     switch (prop) {
-                        case HwFwProp.MODULATION_FREQUENCY_OFFSET:
+                        case HwFwProp.MODULATED_FREQUENCY_OFFSET:
                             this.rr4XPortHwFwProps.ModFrequencyOffset = Convert.ToInt32(item.PropValue);
                             break;
                     }
@@ -718,7 +719,7 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
                     break;
                 case HwFwPropCat.GLOBAL_CONFIGURATION:
                     switch (prop) {
-                        case HwFwProp.MODULATION_FREQUENCY_OFFSET:
+                        case HwFwProp.MODULATED_FREQUENCY_OFFSET:
                             item.PropValue = this.rr4XPortHwFwProps.ModFrequencyOffset;
                             break;
                     }

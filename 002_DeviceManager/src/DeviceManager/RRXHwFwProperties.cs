@@ -62,11 +62,11 @@ namespace ObvaRo.DeviceManager.RRX
                 networkProps.SubnetMask = new IPAddress(new byte[] { rv[5], rv[6], rv[7], rv[8] });
                 networkProps.GatewayAddress = new IPAddress(new byte[] { rv[9], rv[10], rv[11], rv[12] });
                 switch (obvaroX.CommMethod) {
-                    case ObvaRoX.CommMethodEnum.Serial:
+                    case ObvaRoX.CommMethodEnum.USB:
                         networkProps.MacAddress = obvaroX.GetMACAddress();
                         networkProps.IpAddress = new IPAddress(new byte[] { rv[1], rv[2], rv[3], rv[4] });
                         break;
-                    case ObvaRoX.CommMethodEnum.Ip:
+                    case ObvaRoX.CommMethodEnum.Ethernet:
                         var ipLocInfo = (ObvaRoXIpLocationInfo)obvaroX.LocationInformation;
                         networkProps.MacAddress = IpUtils.MacAddrBytesToStr(ipLocInfo.MACAddress);
                         networkProps.IpAddress = ipLocInfo.IPAddress;

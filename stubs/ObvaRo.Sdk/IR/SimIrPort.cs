@@ -12,8 +12,6 @@ namespace ObvaRo.Simulation
     /// or Timeout), raised on a background thread with the owner device as sender.</summary>
     public class SimIrPort
     {
-        public const int DefaultTimeoutMs = 10000;
-
         private static readonly object Ether = new object();
         private static readonly List<SimIrPort> Learning = new List<SimIrPort>();
 
@@ -24,7 +22,7 @@ namespace ObvaRo.Simulation
 
         public event EventHandler<SignalEventArgs> LearningSignalIn;
 
-        /// <summary>Starts learning; timeoutMs 0 (or less) means DefaultTimeoutMs. A new call replaces a running session.</summary>
+        /// <summary>Starts learning; timeoutMs 0 (or less) waits until a signal arrives or input is cancelled. A new call replaces a running session.</summary>
         public void GetModulatedSignal(int timeoutMs)
         {
             var s = new object();
@@ -33,9 +31,9 @@ namespace ObvaRo.Simulation
                 session = s;
                 if (!Learning.Contains(this)) Learning.Add(this);
             }
-            int ms = timeoutMs > 0 ? timeoutMs : DefaultTimeoutMs;
-            Task.Delay(ms).ContinueWith(_ => End(s, SignalEventAction.Timeout, null,
-                new TimeoutException("No IR signal received within " + ms + " ms.")));
+            if (timeoutMs > 0)
+                Task.Delay(timeoutMs).ContinueWith(_ => End(s, SignalEventAction.Timeout, null,
+                    new TimeoutException("No IR signal received within " + timeoutMs + " ms.")));
         }
 
         public void CancelSignalInput() => End(session, SignalEventAction.Cancel, null, null);
@@ -58,7 +56,9 @@ namespace ObvaRo.Simulation
                 session = null;
                 Learning.Remove(this);
             }
-            Task.Run(() => LearningSignalIn?.Invoke(owner, new SignalEventArgs(action, packet, exception)));
+            // the device answers a cancel after a round trip, as a real one does
+            Task.Delay(action == SignalEventAction.Cancel ? 100 : 0)
+                .ContinueWith(_ => LearningSignalIn?.Invoke(owner, new SignalEventArgs(action, packet, exception)));
         }
     }
 }

@@ -145,8 +145,8 @@ namespace ObvaRo.DeviceManager.FirmwareInstall{
         }
 
         private static string GetFirmwareVersionString(FlashInfo flashInfo){
-            var bracket = flashInfo.FirmwareVersion.IndexOf(" (c)", StringComparison.Ordinal);
-            return bracket <= 0 ? "" : flashInfo.FirmwareVersion.Substring(0, bracket);
+            var bracket = flashInfo?.FirmwareVersion?.IndexOf(" (c)", StringComparison.Ordinal) ?? -1;
+            return bracket < 0 ? flashInfo?.FirmwareVersion : flashInfo.FirmwareVersion.Substring(0, bracket);
         }
 
         /// <summary>
@@ -206,7 +206,7 @@ namespace ObvaRo.DeviceManager.FirmwareInstall{
             var selectedVersion = FirmwareVersionUtil.GetFirmwareVersion(strippedFwVersionString);
             if (currentVersion?.CompareTo(selectedVersion) == 0) return;
 
-            if (CustomMessageBox.ShowDialog("Install Firmware: " + strippedFwVersionString + "?", "Firmware Installation", CustomMessageBox.Buttons.OK_CANCEL, CustomMessageBox.Icon.Question) != DialogResult.OK) return;
+            if (CustomMessageBox.ShowDialog("Install Firmware: " + strippedFwVersionString + "?", "Firmware Installation", CustomMessageBox.Buttons.OKCancel, CustomMessageBox.Icon.Question) != DialogResult.OK) return;
                 
             string zipFileName;
             try{

@@ -127,7 +127,7 @@ namespace ObvaRo.DeviceManager.FirmwareInstall{
             foreach (var xe in xeList)
                 switch (xe){
                     case XElements.PRODUCT_INFO_ID:
-                        foundMatch = ExtractValue(productInfoXml.Element("ID")).Equals(((int)pd.Pid).ToString());
+                        foundMatch = string.Equals(ExtractValue(productInfoXml.Element("ID")), ((int)pd.Pid).ToString());
                         if (!foundMatch) return false;
                         break;
                     case XElements.VERSION_ID:
@@ -135,7 +135,7 @@ namespace ObvaRo.DeviceManager.FirmwareInstall{
                         if (!foundMatch) return false;
                         break;
                     case XElements.TARGET_OR_FLASH_ID:
-                        foundMatch = ExtractValue(p.Element(xeKvp.Key)).Equals(xeKvp.Value);
+                        foundMatch = string.Equals(ExtractValue(p.Element(xeKvp.Key)), xeKvp.Value);
                         if (!foundMatch) return false;
                         break;
                     default:

@@ -273,7 +273,7 @@ namespace ObvaRo.DeviceManager.FirmwareInstall
             }
         }
 
-        public static FlashInfo GetFlashInfo(LocationInfo locInfo, bool isModule, int? moduleId)
+        public static FlashInfo GetFlashInfo(LocationInfo locInfo, bool isModule = false, int? moduleId = null)
         {
             var moduleTarget = new ModuleTarget
             {
@@ -460,7 +460,7 @@ namespace ObvaRo.DeviceManager.FirmwareInstall
             CustomMessageBox.ShowDialog(exMsg, "Firmware Installation Failed", CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Error);
 
             if (obvaRo.IsConnected() == false || obvaRo.LocationInformation.IsFactoryMode) {
-                return;
+                HookUsbPlugEvent(true); return;
             }
             if (LocationInfo.IsObvaRo4(obvaRo.LocationInformation.RRType) && // <-------------------- MKIV
                 LocationInfo.IsMKIV(obvaRo.LocationInformation.RRType))      // <-------------------- MKIV

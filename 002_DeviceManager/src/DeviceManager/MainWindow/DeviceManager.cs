@@ -87,6 +87,7 @@ namespace ObvaRo.DeviceManager.MainWindow
             appName                                         = attributes[0].Title;
 
             options                                         = new OptionValues();
+            nonRrXPortSearch                                = options.NonRRSearch;
 
             var win = new Task(() => { SearchForRRs(true, true); });
             win.Start(TaskScheduler.FromCurrentSynchronizationContext());
@@ -573,7 +574,7 @@ namespace ObvaRo.DeviceManager.MainWindow
                 if (locInfoList?.Count == 0 && !hideMsg)
                 {
                     CustomMessageBox.ShowDialog("No ObvaRo devices found.", "Information", 
-                        CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Info);
+                        CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Information);
                 }
 
                 if (startingUp)
@@ -691,7 +692,7 @@ namespace ObvaRo.DeviceManager.MainWindow
             devicePropertyGrid.Invoke((MethodInvoker)(() =>
             {
                 devicePropertyGrid.SelectedObject = rr4Properties;
-                DeviceListViewItem rrlvi = deviceListView.Items.Cast<DeviceListViewItem>().Single(i=> i.LocationInfo.Equals(rr4XPortLocInfo));
+                DeviceListViewItem rrlvi = deviceListView.Items.Cast<DeviceListViewItem>().SingleOrDefault(i=> i.LocationInfo.Equals(rr4XPortLocInfo));
                 if (rrlvi != null)
                 {
                     HighlightXPortConfig(nodeSetup, rrlvi);
@@ -762,7 +763,8 @@ namespace ObvaRo.DeviceManager.MainWindow
                 var foundDevices        = new List<LocationInfo>();
                 foundDevices.AddRange(ObvaRoXUsbDevice.FindDevices());
                 foundDevices.AddRange(ModuleAdaptor.FindDevices());
-                usbLi = foundDevices.OfType<XmosUsbLocationInfo>().First(li => li.SerialNumber == sn);
+                usbLi = foundDevices.OfType<XmosUsbLocationInfo>().FirstOrDefault(li => li.SerialNumber == sn);
+                if (usbLi == null) return;
                 locInfoList.Add(usbLi);
             }
             if (IsHandleCreated)
@@ -776,7 +778,8 @@ namespace ObvaRo.DeviceManager.MainWindow
         {
             lock (locInfoListLock)
             {
-                XmosUsbLocationInfo usbLi = locInfoList.OfType<XmosUsbLocationInfo>().Single(li => li.SerialNumber == sn);
+                XmosUsbLocationInfo usbLi = locInfoList.OfType<XmosUsbLocationInfo>().SingleOrDefault(li => li.SerialNumber == sn);
+                if (usbLi == null) return;
                 locInfoList.Remove(usbLi);
             }
             Invoke(new Action(() => CloseAUsbDevice(sn)));
@@ -1254,7 +1257,7 @@ namespace ObvaRo.DeviceManager.MainWindow
             }
             catch (StreamIOTimeoutException)
             {
-                CustomMessageBox.ShowDialog("Unable to connect to host at IP address: " + ipAddr, "Unable to Connect", CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Info);
+                CustomMessageBox.ShowDialog("Unable to connect to host at IP address: " + ipAddr, "Unable to Connect", CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Information);
             }
             catch( Exception ex )
             {
@@ -1272,7 +1275,7 @@ namespace ObvaRo.DeviceManager.MainWindow
                 if (((DeviceListViewItem)lvi).LocationInfo is ObvaRo4IpLocationInfo li && li.IPAddress.Equals(locInfo.IPAddress))
                 {
                     CustomMessageBox.ShowDialog("A device with this IP address already exists in the list: " + locInfo.IPAddress,
-                        "Already in List", CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Info);
+                        "Already in List", CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Information);
                     return;
                 }
             }
@@ -1282,7 +1285,7 @@ namespace ObvaRo.DeviceManager.MainWindow
                 if (locInfo is ObvaRoXIpLocationInfo rrXIpLocInfo && locInfoList.OfType<ObvaRoXUsbLocationInfo>().Any(li => li.SerialNumber == rrXIpLocInfo.SerialNumber))
                 {
                     CustomMessageBox.ShowDialog("A device with this IP address already exists in the list as a USB device: " + locInfo.Name,
-                        "Already in List", CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Info);
+                        "Already in List", CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Information);
                     return;
                 }
             }

@@ -11,9 +11,8 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using ObvaRo.DeviceManager.FirmwareInstall;
-using ObvaRo.DeviceManager.GlobalSettings;
 using ObvaRo.DeviceManager.ObvaRoProperties;
-using ObvaRo.DeviceManager.ObvaRoProperties.Enums;
+using static ObvaRo.DeviceManager.ObvaRoProperties.Enums;
 using ObvaRo.DeviceManager.Structs;
 using ObvaRo.Gui;
 using ObvaRo.Gui.Icons.WPF;
@@ -119,7 +118,7 @@ namespace ObvaRo.DeviceManager.ObvaRoPicoUi
                 RRProp modulePropCat = items.Single(p=>p.PropCat == $"Module Information: {propCat.Key}");
                 items.Remove(modulePropCat);
 
-                CustomMessageBox.ShowDialog(propCat.Value + " - please contact ObvaRo support - support@vendor.example", $"Unable to read module in position: {propCat.Key}", CustomMessageBox.Buttons.Ok, CustomMessageBox.Icon.Error);
+                CustomMessageBox.ShowDialog(propCat.Value + " - please contact ObvaRo support - support@vendor.example", $"Unable to read module in position: {propCat.Key}", CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Error);
             }
 
             this.propLv.ItemsSource = items;
@@ -186,7 +185,7 @@ namespace ObvaRo.DeviceManager.ObvaRoPicoUi
         {
             switch (fwUpdateSource)
             {
-                case OptionValues.FwUpdateSourceType.Folder:
+                case OptionValues.FwUpdateSourceType.DIRECTORY:
                     WinForms.OpenFileDialog ofdFwFile = new WinForms.OpenFileDialog { Filter = $@"Zip {fileFormat} files|{FirmwareVersionUtil.GetFilePrefix(this.devProps.ProductDescriptor.Pid, this.devProps.IsSecondary)}" + $@".*.{fileFormat}.zip", RestoreDirectory = true, Title = @"Select firmware to install" };
                     WinForms.DialogResult fwDlgResult = ofdFwFile.ShowDialog();
                     string fwFile = ofdFwFile.FileName;
@@ -196,7 +195,7 @@ namespace ObvaRo.DeviceManager.ObvaRoPicoUi
                         return;
                     }
 
-                    if (CustomMessageBox.ShowDialog($"Install Firmware: {Path.GetFileName(fwFile.Replace(".zip", ""))}?", "Firmware Installation", CustomMessageBox.Buttons.OkCancel, CustomMessageBox.Icon.Question) != WinForms.DialogResult.OK)
+                    if (CustomMessageBox.ShowDialog($"Install Firmware: {Path.GetFileName(fwFile.Replace(".zip", ""))}?", "Firmware Installation", CustomMessageBox.Buttons.OKCancel, CustomMessageBox.Icon.Question) != WinForms.DialogResult.OK)
                     {
                         return;
                     }

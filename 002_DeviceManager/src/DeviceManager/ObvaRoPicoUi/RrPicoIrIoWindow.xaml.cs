@@ -135,7 +135,7 @@ namespace ObvaRo.DeviceManager.ObvaRoPicoUi {
 				return;
 			}
 			switch (sea.Action) {
-			case SignalEventAction.InputSignalReceived:
+			case SignalEventAction.SignalCaptured:
                 irpdo = new IrPacketDragDropDataObject
                 {
                     IRPacket = (IRPacket) sea.ModulatedSignal

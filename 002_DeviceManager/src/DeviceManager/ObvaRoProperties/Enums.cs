@@ -11,6 +11,7 @@ namespace ObvaRo.DeviceManager.ObvaRoProperties {
         
         internal enum HwFwPropCat {
             DEVICE_INFORMATION, GLOBAL_CONFIGURATION, LED_MODE, IR_OUTPUT_DAC_MAPPING, IR_OUTPUT_DAC_LIMITS,
+            APPLICATION_INFORMATION,
             NETWORK_INFORMATION, MODULE_INFORMATION
         }
     }

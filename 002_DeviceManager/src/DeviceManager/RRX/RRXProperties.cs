@@ -69,7 +69,7 @@ namespace ObvaRo.DeviceManager.RRX
         [System.ComponentModel.Description ("The number of IR outputs on the device.")]
         [System.ComponentModel.Category ("Device Information")]
         [PropertyOrder (2)]
-        public string NumIROutputs => RrxLocInfo.RRType != RRXLocationType.Unknown
+        public string NumIROutputs => LocationInfo.IsObvaRoX (RrxLocInfo.RRType)
                                       ? Rrx.NumIROutputs.ToString ()
                                       : "Unknown";
 

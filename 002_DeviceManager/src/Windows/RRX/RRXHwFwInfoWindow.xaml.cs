@@ -18,7 +18,6 @@ using ObvaRo.DeviceManager.MainWindow;
 using ObvaRo.DeviceManager.ObvaRoProperties;
 using ObvaRo.DeviceManager.Structs;
 using ObvaRo.DeviceManager.TitleBar;
-using ObvaRo.DeviceManager.Util;
 using ObvaRo.FlashLib.FirmwareService;
 using ObvaRo.Gui;
 using ObvaRo.Module;
@@ -32,8 +31,7 @@ using ObvaRo.ObvaRo4;
 using ObvaRo.ObvaRo4.StreamIO;
 using ObvaRo.ObvaRo4.StreamIO.X;
 using ObvaRo.USB;
-using ObvaRo.USB.UsbDeviceFactory;
-using ObvaRo.USB.UsbHotPlugHandler;
+using static ObvaRo.USB.UsbDeviceFactory;
 using ObvaRo.Util;
 using static System.Convert;
 using static System.String;
@@ -64,7 +62,7 @@ namespace ObvaRo.DeviceManager.RRX
 
         private readonly RRXHwFwProperties rrxHwFwProps;
 
-        private DeviceProperties? devProps;
+        private DeviceProperties devProps;
 
         private int ledColourSliderValue, ledBrightnessSliderValue;
 
@@ -239,7 +237,7 @@ namespace ObvaRo.DeviceManager.RRX
 
         private void PropButtonClick(object sender, RoutedEventArgs e)
         {
-            propLvRow = propLv.SelectedItem as RRProp;
+            propLvRow = ((FrameworkElement)sender).DataContext as RRProp;
             if (propLvRow == null)
             {
                 return;
@@ -250,11 +248,13 @@ namespace ObvaRo.DeviceManager.RRX
 
         private void LedSliderValueChanged(object sender, int value)
         {
-            propLvRow = propLv.SelectedItem as RRProp;
+            propLvRow = ((FrameworkElement)sender).DataContext as RRProp;
             if (propLvRow == null)
             {
                 return;
             }
+            propLvRow.DataChanged -= RrxPropChanged;
+            propLvRow.DataChanged += RrxPropChanged;
 
             propLvRow.PropValue = value;
         }
@@ -270,7 +270,7 @@ namespace ObvaRo.DeviceManager.RRX
 
             switch (fwUpdateSource)
             {
-                case OptionValues.FwUpdateSourceType.FILE:
+                case OptionValues.FwUpdateSourceType.DIRECTORY:
                     var openFileDialog = new System.Windows.Forms.OpenFileDialog()
                     {
                         Filter = $"Zip {fileFormat} files|{FirmwareVersionUtil.GetFilePrefix(devProps!.ProductDescriptor.Pid, devProps.IsSecondary)}" + $".*.{fileFormat}.zip",
@@ -289,7 +289,7 @@ namespace ObvaRo.DeviceManager.RRX
 
                     if (CustomMessageBox.ShowDialog("Install Firmware: " + Path.GetFileName(filePath.Replace(".zip", "")) + "?",
                         "Firmware Installation",
-                        CustomMessageBox.Buttons.OkCancel,
+                        CustomMessageBox.Buttons.OKCancel,
                         CustomMessageBox.Icon.Exclamation) != System.Windows.Forms.DialogResult.OK)
                     {
                         return;
@@ -323,7 +323,7 @@ namespace ObvaRo.DeviceManager.RRX
         private void UpdateFwVersion()
         {
             var module = rrxHwFwProps.Modules.Where(m => m is TIRF4CE or TIDualBluetooth)
-                .SingleOrDefault(m => m.PositionId == devProps?.ModuleId);
+                .SingleOrDefault(m => m.PositionId == devProps.ModuleId);
 
             if (module == null)
             {
@@ -332,11 +332,11 @@ namespace ObvaRo.DeviceManager.RRX
 
             var items = (HwFwPropertyItems)propLv.ItemsSource;
 
-            if (devProps?.ProductDescriptor.Pid == ProductDescriptor.ProductId.RF4CE_X &&
-                devProps?.IsSecondary == true)
+            if (devProps.ProductDescriptor.Pid == ProductDescriptor.ProductId.RF4CE_X &&
+                devProps.IsSecondary == true)
             {
                 var ticcFwVerProp = items.SingleOrDefault(i => i.PropType == RRProp.PropTypeEnum.ReadOnly &&
-                                                               i.Prop.Equals("TI CC Firmware Version:"));
+                                                               i.Prop.Equals("TI CC Firmware Version:") && i.PropCat == $"Module Information: {devProps.ModuleId}");
                 if (ticcFwVerProp == null) return;
 
                 var tiModule = (TiXsModuleDeviceInfo)module.DeviceInformation;
@@ -356,7 +356,7 @@ namespace ObvaRo.DeviceManager.RRX
                 };
 
                 var fwVerProp = items.SingleOrDefault(i => i.PropType == RRProp.PropTypeEnum.ReadOnly &&
-                                                           i.Prop.Equals(primaryChip + " Firmware Version:"));
+                                                           i.Prop.Equals(primaryChip + " Firmware Version:") && i.PropCat == $"Module Information: {devProps.ModuleId}");
                 if (fwVerProp == null) return;
                 
                 fwVerProp.PropValue = module.FirmwareVersion;
@@ -365,8 +365,8 @@ namespace ObvaRo.DeviceManager.RRX
 
         private void FirmwareInstallCleanup()
         {
-            if (devProps?.ProductDescriptor.Pid != ProductDescriptor.ProductId.RF4CE_X &&
-                devProps?.ProductDescriptor.Pid != ProductDescriptor.ProductId.Bluetooth_X)
+            if (devProps.ProductDescriptor.Pid != ProductDescriptor.ProductId.RF4CE_X &&
+                devProps.ProductDescriptor.Pid != ProductDescriptor.ProductId.Bluetooth_X)
             {
                 DeviceReset = true;
                 CloseDlg();

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using ObvaRo.DeviceManager.Events;
 using ObvaRo.DeviceManager.FirmwareInstall;
 using ObvaRo.DeviceManager.Structs;
 using ObvaRo.DragDrop;
@@ -98,7 +97,7 @@ namespace ObvaRo.DeviceManager.RRX
         public void UpdateWindowTitle()
         {
             string commMethod = string.Empty;
-            if (this.ObvaRoX.CommMethod == ObvaRoX.CommMethodEnum.Usb)
+            if (this.ObvaRoX.CommMethod == ObvaRoX.CommMethodEnum.USB)
             {
                 commMethod = "USB ObvaRo-X - ";
             }
@@ -255,7 +254,7 @@ namespace ObvaRo.DeviceManager.RRX
 
         private static void SetRrxProps(RRXIrIOProperties rrxIrIOProps, RRProp item, rrxIrIOPropCat propCat, rrxIrIOProp prop)
         {
-            if (propCat != rrxIrIOPropCat.Signal) return;
+            if (propCat != rrxIrIOPropCat.SignalCaptureParameters) return;
             switch (prop)
             {
                 case rrxIrIOProp.EndofSignalTimeout:
@@ -278,7 +277,7 @@ namespace ObvaRo.DeviceManager.RRX
 
         private static void ResetListViewValues(RRXIrIOProperties rrxIrIOProps, RRProp item, rrxIrIOPropCat propCat, rrxIrIOProp prop)
         {
-            if (propCat != rrxIrIOPropCat.Signal) return;
+            if (propCat != rrxIrIOPropCat.SignalCaptureParameters) return;
             switch (prop)
             {
                 case rrxIrIOProp.EndofSignalTimeout:
@@ -321,6 +320,20 @@ namespace ObvaRo.DeviceManager.RRX
             }
         }
 
+        private void LearnSigButtonClick(object sender, RoutedEventArgs e)
+        {
+            this.DisableSlider();
+            this.OnStopRepeatSigOutput();
+            this.ObvaRoX.LearningSignalIn += this.LearningSignalDataIn;
+            this.dlg = new SignalInputDialog(this);
+            this.ObvaRoX.GetModulatedSignal(0);
+            this.dlg.ShowDialog();
+            if (!this.dlg.HaveSignal) this.ObvaRoX.CancelSignalInput();
+            this.ObvaRoX.LearningSignalIn -= this.LearningSignalDataIn;
+            this.dlg = null;
+            this.SignalObtained();
+        }
+
         public void LearningSignalDataIn(object sender, EventArgs e)
         {
             SignalEventArgs args = e as SignalEventArgs;
@@ -336,7 +349,7 @@ namespace ObvaRo.DeviceManager.RRX
                     this.dlg.HaveSignal = true;
                     this.LearnSig = true;
                     break;
-                case SignalEventAction.Exception:
+                case SignalEventAction.Error:
                     ExceptionMessageBox exceptionMessageBox = new ExceptionMessageBox(args.Exception) { Icon = this.appIcon };
                     exceptionMessageBox.ShowDialog();
                     break;
@@ -405,6 +418,7 @@ namespace ObvaRo.DeviceManager.RRX
                 if (!(this.irpdo.IRPacket is ModulatedSignal) && !(this.irpdo.IRPacket is DoubleSignal))
                 {
                     CustomMessageBox.ShowDialog("Unrecognized type of IR signal.", "Unable to Send Signal", icon: CustomMessageBox.Icon.Warning);
+                    return;
                 }
 
                 this.ObvaRoX.OutputModulatedSignal(this.irpdo.IRPacket);

@@ -611,13 +611,13 @@ namespace ObvaRo.DeviceManager.ObvaRo4
 
             switch (se.Action)
             {
-                case SignalEventAction.RcvSignal:
+                case SignalEventAction.SignalCaptured:
                     irpdo = new IrPacketDragDropDataObject {IRPacket = (IRPacket) se.ModulatedSignal};
                     dlg.HaveSignal = true;
                     LearnSig = true;
                     break;
 
-                case SignalEventAction.Exception:
+                case SignalEventAction.Error:
                     Form ed = new ExceptionMessageBox(se.Exception) {Icon = appIcon};
                     ed.ShowDialog();
                     break;

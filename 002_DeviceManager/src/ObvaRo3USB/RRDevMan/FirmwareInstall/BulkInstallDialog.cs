@@ -41,6 +41,7 @@ namespace ObvaRo.DeviceManager.FirmwareInstall
             {
                 RrType = rrType;
             }
+            public override string ToString() => RrType == LocationInfo.ObvaRoType.ObvaRo4x ? "irNetBox MK-IV" : "ObvaRo-X";
         }
 
         public BulkInstallDialog(IList<LocationInfo> rrLocInfoList, OptionValues.FwUpdateSourceType fwUpdateSourceType)
@@ -129,7 +130,7 @@ namespace ObvaRo.DeviceManager.FirmwareInstall
         {
             switch (fwUpdateSource)
             {
-                case OptionValues.FwUpdateSourceType.File:
+                case OptionValues.FwUpdateSourceType.DIRECTORY:
                     var dlgFileFormat = new OpenFileDialog
                     {
                         Filter = @"Zip " + fileFormat + @" files|" + FirmwareVersionUtil.GetFilePrefix(devProps.ProductDescriptor.Pid, devProps.IsSecondary) + @".*." + fileFormat + @".zip",
@@ -142,7 +143,7 @@ namespace ObvaRo.DeviceManager.FirmwareInstall
                     {
                         return;
                     }
-                    if (CustomMessageBox.ShowDialog("Install Firmware: " + System.IO.Path.GetFileName(fileName.Replace(".zip", "")) + "?", "Firmware Installation", CustomMessageBox.Buttons.OkCancel, CustomMessageBox.Icon.Question) != DialogResult.OK)
+                    if (CustomMessageBox.ShowDialog("Install Firmware: " + System.IO.Path.GetFileName(fileName.Replace(".zip", "")) + "?", "Firmware Installation", CustomMessageBox.Buttons.OKCancel, CustomMessageBox.Icon.Question) != DialogResult.OK)
                     {
                         return;
                     }
@@ -172,7 +173,7 @@ namespace ObvaRo.DeviceManager.FirmwareInstall
                 if (rrs[i] == null)
                 {
                     CustomMessageBox.ShowDialog("Bulk firmware updates are not supported for this type of device.",
-                        "Cannot update firmware", CustomMessageBox.Buttons.Ok, CustomMessageBox.Icon.Info);
+                        "Cannot update firmware", CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Information);
                     continue;
                 }
 
@@ -185,7 +186,7 @@ namespace ObvaRo.DeviceManager.FirmwareInstall
                 }
                 catch (Exception exc)
                 {
-                    CustomMessageBox.ShowDialog(exc.Message, $"Cannot connect to device: {rrs[i].LocationInformation.Name}", CustomMessageBox.Buttons.Ok, CustomMessageBox.Icon.Error);
+                    CustomMessageBox.ShowDialog(exc.Message, $"Cannot connect to device: {rrs[i].LocationInformation.Name}", CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Error);
                     fwSuccess = false;
                 }
                 finally

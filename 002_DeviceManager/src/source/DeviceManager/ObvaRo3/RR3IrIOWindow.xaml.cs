@@ -134,7 +134,7 @@ namespace ObvaRo.DeviceManager.ObvaRo3
             if (!(e is SignalEventArgs args)) return;
             switch (args.Action)
             {
-                case SignalEventAction.SignalArrived:
+                case SignalEventAction.SignalCaptured:
                     this.irpdo = new IrPacketDragDropDataObject { IRPacket = (IRPacket)args.ModulatedSignal };
                     this.dlg.HaveSignal = true;
                     this.learnSig = true;
@@ -299,7 +299,7 @@ namespace ObvaRo.DeviceManager.ObvaRo3
         {
             switch (propCat)
             {
-                case rr3IrIOPropCat.IRReceive:
+                case rr3IrIOPropCat.SignalCaptureParameters:
                     switch (prop)
                     {
                         case rr3IrIOProp.EndofSignalTimeout:
@@ -332,7 +332,7 @@ namespace ObvaRo.DeviceManager.ObvaRo3
         {
             switch (propCat)
             {
-                case rr3IrIOPropCat.IRReceive:
+                case rr3IrIOPropCat.SignalCaptureParameters:
                     switch (prop)
                     {
                         case rr3IrIOProp.EndofSignalTimeout:
