@@ -1,6 +1,8 @@
 using System;
 using System.ComponentModel;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("DeviceManager.Tests")]
+
 namespace ObvaRo.DeviceManager.ObvaRoProperties
 {
     /// <summary>

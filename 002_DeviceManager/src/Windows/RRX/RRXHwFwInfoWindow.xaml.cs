@@ -192,6 +192,7 @@ namespace ObvaRo.DeviceManager.RRX
             }
 
             propLv.ItemsSource = rrxPropItems;
+            foreach (var row in rrxPropItems.Where(p => p.PropType == RRProp.PropTypeEnum.Editable)) row.DataChanged += RrxPropChanged;
 
             // Needed for grouping.
             var view = (CollectionView)CollectionViewSource.GetDefaultView(propLv.ItemsSource);

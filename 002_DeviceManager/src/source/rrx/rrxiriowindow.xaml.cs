@@ -129,6 +129,7 @@ namespace ObvaRo.DeviceManager.RRX
 
             IrIOPropertyItems pli = new IrIOPropertyItems(new RRXIrIOProperties(this.ObvaRoX));
             this.propLv.ItemsSource = pli;
+            foreach (RRProp row in pli) row.DataChanged += this.RrxPropChanged;
             System.Windows.Data.CollectionView view = (System.Windows.Data.CollectionView)System.Windows.Data.CollectionViewSource.GetDefaultView(this.propLv.ItemsSource);
             System.Windows.Data.PropertyGroupDescription groupDescription = new System.Windows.Data.PropertyGroupDescription("PropCat");
             view.GroupDescriptions.Add(groupDescription);
@@ -233,7 +234,7 @@ namespace ObvaRo.DeviceManager.RRX
 
         private void RrxPropChanged(object sender)
         {
-            RRProp item = this.propLv.SelectedItem as RRProp;
+            RRProp item = sender as RRProp;
             if (item == null) return;
             Regex rRegex = new Regex("[^a-zA-Z]");
             item.PropCat = rRegex.Replace(item.PropCat, "");

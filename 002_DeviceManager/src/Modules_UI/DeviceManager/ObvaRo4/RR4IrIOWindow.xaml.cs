@@ -206,6 +206,7 @@ namespace ObvaRo.DeviceManager.ObvaRo4
                 ls = new IrIOPropertyItems(new RR4IrIOProperties(this.ObvaRo4));
             }
             this.propLv.ItemsSource = ls;
+            foreach (RRProp row in ls) row.DataChanged += this.Rr4PropChanged;
             System.Windows.Data.CollectionView cv = (System.Windows.Data.CollectionView)System.Windows.Data.CollectionViewSource.GetDefaultView(this.propLv.ItemsSource);
             System.Windows.Data.PropertyGroupDescription groupDescription = new System.Windows.Data.PropertyGroupDescription("PropCat");
             cv.GroupDescriptions.Add(groupDescription);

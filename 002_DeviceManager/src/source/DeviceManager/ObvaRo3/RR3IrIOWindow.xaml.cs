@@ -79,6 +79,7 @@ namespace ObvaRo.DeviceManager.ObvaRo3
 
             var items = new IrIOPropertyItems(new RR3IrIOProperties(this.ObvaRo3));
             this.propLv.ItemsSource = items;
+            foreach (var row in items) row.DataChanged += this.Rr3PropChanged;
             var view = (CollectionView)CollectionViewSource.GetDefaultView(this.propLv.ItemsSource);
             var catDesc = new PropertyGroupDescription("PropCat");
             view.GroupDescriptions.Add(catDesc);
@@ -275,7 +276,7 @@ namespace ObvaRo.DeviceManager.ObvaRo3
 
         private void Rr3PropChanged(object sender)
         {
-            if (!(this.propLv.SelectedItem is RRProp item)) return;
+            if (!(sender is RRProp item)) return;
 
             var regEx = new Regex("[^a-zA-Z]");
             item.PropCat = regEx.Replace(item.PropCat, "");
