@@ -6,8 +6,8 @@ using ObvaRo.StreamIO;
 
 namespace ObvaRo
 {
-    /// <summary>Where a device was found. Name, description and factory mode are the device's own (shared by every
-    /// location of it); the device objects got from a location act on the simulated device it points at.</summary>
+    /// <summary>Where a device was found. Name and description are the device's own (shared by every location of it),
+    /// factory mode is the mode it was found in; the device objects got from a location act on the simulated device it points at.</summary>
     public abstract class LocationInfo
     {
         public enum ObvaRoType
@@ -22,6 +22,7 @@ namespace ObvaRo
         {
             Sim = sim;
             RRType = type;
+            IsFactoryMode = sim.IsFactoryMode;
         }
 
         internal SimDevice Sim { get; }
@@ -36,7 +37,7 @@ namespace ObvaRo
 
         public int SerialNumber => Sim.SerialNumber;
 
-        public virtual bool IsFactoryMode { get => Sim.IsFactoryMode; set => Sim.IsFactoryMode = value; }
+        public virtual bool IsFactoryMode { get; set; }
 
         public string ProductName
         {

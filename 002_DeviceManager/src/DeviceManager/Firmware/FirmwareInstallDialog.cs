@@ -66,6 +66,7 @@ namespace ObvaRo.DeviceManager.FirmwareInstall{
             }
 
             SetInfo(flashInfo, firmwareInfo, devProps);
+            CreateHandle(); // the search below Invokes on this form: its window must exist before it ends
 
             fwUpdateSearchTask = Task.Factory.StartNew(() => { DoFwUpdateSearch(devProps, fileFormat, flashInfo?.FlashId); }, ts.Token);
         }
