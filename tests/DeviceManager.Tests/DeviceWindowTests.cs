@@ -34,9 +34,7 @@ public class DeviceWindowTests : IDisposable
 {
     public DeviceWindowTests()
     {
-        var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "stubs", "devices.sample.json"))) dir = dir.Parent;
-        SimDevices.Load(Path.Combine(dir.FullName, "stubs", "devices.sample.json"));
+        SimDevices.Load(TestFiles.Sample);
     }
 
     public void Dispose() => SimDevices.StopWatching();

@@ -26,7 +26,7 @@ using DM = ObvaRo.DeviceManager.MainWindow.DeviceManager;
 /// </summary>
 public class MainWindowTests : IDisposable
 {
-    private static readonly string Sample = FindSample();
+    private static readonly string Sample = TestFiles.Sample;
     private readonly List<string> shown = new List<string>();   // "caption|message" of every dialog answered
     private readonly OptionValues options = new OptionValues();
     private readonly (bool, bool, bool, OptionValues.FwUpdateSourceType) saved;
@@ -51,13 +51,6 @@ public class MainWindowTests : IDisposable
         if (dm != null && !dm.IsDisposed && dm.IsHandleCreated) dm.BeginInvoke(new Action(dm.Close));
         if (dm != null) mainReturned.Wait(10000);
         SimDevices.StopWatching();
-    }
-
-    private static string FindSample()
-    {
-        var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "stubs", "devices.sample.json"))) dir = dir.Parent;
-        return Path.Combine(dir.FullName, "stubs", "devices.sample.json");
     }
 
     /// <summary>Runs Main on the one STA thread with a message loop the tests share (Mono's Windows Forms
