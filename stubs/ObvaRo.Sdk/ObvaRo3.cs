@@ -32,7 +32,7 @@ namespace ObvaRo.ObvaRo3
         /// <summary>Raised once per GetModulatedSignal: signal captured, cancelled or timed out.</summary>
         event EventHandler<SignalEventArgs> LearningSignalIn;
 
-        /// <summary>Starts learning; 0 = the default timeout.</summary>
+        /// <summary>Starts learning; 0 = no timeout: waits until a signal comes or learning is cancelled.</summary>
         void GetModulatedSignal(int timeout);
 
         void CancelSignalInput();

@@ -11,9 +11,6 @@ namespace ObvaRo.DragDrop
     {
         protected const string RootName = "DragDropDataObject";
 
-        /// <summary>The XML a drag source puts on the clipboard as a string.</summary>
-        public abstract string ToXML();
-
         /// <summary>Reads a dragged object; throws if the string is not XML of a known object.</summary>
         public static DragDropDataObject FromXML(string xml)
         {
@@ -38,8 +35,5 @@ namespace ObvaRo.DragDrop
 
         public IRPacket IRPacket { get; set; }
         public string DeviceName { get; set; }
-
-        public override string ToXML() => new XElement(RootName, new XAttribute("Type", TypeName),
-            DeviceName == null ? null : new XAttribute("DeviceName", DeviceName), IRPacket?.ToXml()).ToString(SaveOptions.DisableFormatting);
     }
 }

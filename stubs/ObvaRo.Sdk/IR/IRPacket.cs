@@ -1,4 +1,4 @@
-// Stand-in for the device SDK's IR signal classes (ObvaRo.IR): a signal is data that can be compared, checked and written as XML.
+// Stand-in for the device SDK's IR signal classes (ObvaRo.IR): a signal is data that can be compared, checked and read from XML.
 using System;
 using System.Linq;
 using System.Threading;
@@ -13,8 +13,6 @@ namespace ObvaRo.IR
 
         /// <summary>The signal that goes out at the next output of this packet.</summary>
         internal abstract ModulatedSignal NextTransmission();
-
-        internal abstract XElement ToXml();
 
         internal static IRPacket FromXml(XElement e)
         {
@@ -51,12 +49,6 @@ namespace ObvaRo.IR
         /// <summary>The signal as a receiver captures it: the same content, no name.</summary>
         internal ModulatedSignal Captured() =>
             new ModulatedSignal { ModulationFrequency = ModulationFrequency, Lengths = (int[])Lengths.Clone(), Data = (byte[])Data.Clone() };
-
-        internal override XElement ToXml() => new XElement(nameof(ModulatedSignal),
-            Name == null ? null : new XAttribute("Name", Name),
-            new XAttribute("ModulationFrequency", ModulationFrequency),
-            new XAttribute("Lengths", string.Join(" ", Lengths)),
-            new XAttribute("Data", string.Concat(Data.Select(b => b.ToString("X2")))));
 
         internal static ModulatedSignal Parse(XElement e)
         {
@@ -96,9 +88,6 @@ namespace ObvaRo.IR
             if (Signal1 == null || Signal2 == null) throw new FormatException("Invalid IR signal: a DoubleSignal needs both parts.");
             return (Interlocked.Increment(ref outputs) % 2 == 1 ? Signal1 : Signal2).NextTransmission();
         }
-
-        internal override XElement ToXml() =>
-            new XElement(nameof(DoubleSignal), Name == null ? null : new XAttribute("Name", Name), Signal1?.ToXml(), Signal2?.ToXml());
 
         public override bool Equals(object obj) => obj is DoubleSignal d && Equals(d.Signal1, Signal1) && Equals(d.Signal2, Signal2);
 

@@ -19,7 +19,6 @@ namespace ObvaRo.Simulation
 
         internal SimDevice(JObject o, SimDevice parent)
         {
-            Data = o;
             Kind = parent == null ? (string)o["kind"] : "Module";
             if (!Kinds.Contains(Kind) && parent == null) throw new InvalidDataException($"Unknown device kind \"{Kind}\".");
             SerialNumber = (int?)o["serial"] ?? throw new InvalidDataException("Every device needs a \"serial\".");
@@ -68,9 +67,6 @@ namespace ObvaRo.Simulation
             : throw new InvalidDataException($"\"{o[key]}\" is not a {key} ({string.Join(", ", Enum.GetNames(typeof(T)))}).");
 
         internal string Key => Kind + ":" + SerialNumber;
-
-        /// <summary>The device's entry in the devices file (extra keys may be read by other parts of the simulation).</summary>
-        public JObject Data { get; }
 
         /// <summary>"RR3", "XPort", "MK3USB", "XS", "RRXUSB", "RRXIP", "ModAdaptor", or "Module".</summary>
         public string Kind { get; }
