@@ -11,6 +11,7 @@ using System.Threading;
 using System.Windows.Forms;
 using ObvaRo;
 using ObvaRo.DeviceManager;
+using ObvaRo.DeviceManager.FirmwareInstall;
 using ObvaRo.DeviceManager.IPDialogs;
 using ObvaRo.DeviceManager.ObvaRo4;
 using ObvaRo.DeviceManager.Properties;
@@ -149,7 +150,7 @@ public class MainWindowTests : IDisposable
     }
 
     [Fact]
-    public void StartWithNoDevicesListsNothingAndFindSaysNoneFound()
+    public void StartWithNoDevicesListsNothingFindSaysNoneFoundThenListsDevicesAddedSince()
     {
         string empty = Path.GetTempFileName();
         File.WriteAllText(empty, "[]");
@@ -158,28 +159,42 @@ public class MainWindowTests : IDisposable
         Assert.Equal(0, Ui(() => Lv.Items.Count));
         Assert.Empty(Shown());
         var startDialog = Ui(() => Field("SearchDlg"));
-        Ui(() => Call("SearchForRRs", false, false));   // Find (F5) after CloseAllWindows
+        Ui(() => Call("FindMenuItemClick", null, EventArgs.Empty));
         Assert.NotSame(startDialog, Ui(() => Field("SearchDlg")));
         Assert.False(Ui(() => ((Form)Field("SearchDlg")).Visible));
         Assert.Contains("Information|No ObvaRo devices found.", Shown());
+        File.Copy(Sample, empty, true);
+        Until(() => SimDevices.Present.Any());   // the devices file is read again
+        Ui(() => Call("FindMenuItemClick", null, EventArgs.Empty));
+        Assert.Equal("127.0.0.14", Row("irNetBox MK-IV")[2]);
         File.Delete(empty);
     }
 
     [Fact]
     public void OptionsAreSavedAndUsedAtStartExcludingNetworkDevicesThenAddIpFindsOne()
     {
-        // What OptionsDialog.UpdateOptions saves before it names the WPF windows
-        options.UsbOnlySearch = true;
-        options.NonRRSearch = true;
-        options.FwUpdateSource = OptionValues.FwUpdateSourceType.DIRECTORY;
-        Settings.Default.Reload();
-        Assert.True(new OptionValues().UsbOnlySearch);
+        Start();
+        onDialog = f =>
+        {
+            if (!(f is OptionsDialog)) return false;
+            Ctl<CheckBox>(f, "usbOnlyCheckBox").Checked = Ctl<CheckBox>(f, "nonRRCheckBox").Checked = Ctl<RadioButton>(f, "dirRadioButton").Checked = true;
+            Ctl<Button>(f, "okButton").PerformClick();
+            return true;
+        };
+        Ui(() => Call("OptionsMenuItemClick", null, EventArgs.Empty));
+        Ui(() => Call("FindMenuItemClick", null, EventArgs.Empty));
+        Assert.Equal(4, Ui(() => Lv.Items.Count));
+        Settings.Default.Reload();   // as a restart reads them
         Assert.Equal(OptionValues.FwUpdateSourceType.DIRECTORY, new OptionValues().FwUpdateSource);
         using (var dlg = new OptionsDialog(new OptionValues()))
         {
             Assert.True(Ctl<CheckBox>(dlg, "usbOnlyCheckBox").Checked);
             Assert.True(Ctl<CheckBox>(dlg, "nonRRCheckBox").Checked);
         }
+        Ui(() => Call("ExitMenuItemClick", null, EventArgs.Empty));
+        Assert.True(mainReturned.Wait(10000));
+        mainReturned.Reset();
+        onDialog = null;
         Start();
         Assert.True((bool)Ui(() => Field("nonRrXPortSearch")));
         Assert.All(Ui(() => Lv.Items.Cast<ListViewItem>().Select(i => i.SubItems[2].Text).ToList()), t => Assert.Equal("- USB Device -", t));
@@ -243,6 +258,17 @@ public class MainWindowTests : IDisposable
         }
         Ui(() => Lv.SelectedItems.Clear());
         Assert.False(Ui(() => Item("hwFwMenuItem").Enabled));
+
+        string[] types = null;   // Bulk Firmware Update opens its dialog on the listed devices
+        onDialog = f =>
+        {
+            if (!(f is BulkInstallDialog)) return false;
+            types = Ctl<ComboBox>(f, "rrTypeComboBox").Items.Cast<object>().Select(i => i.ToString()).ToArray();
+            f.Close();
+            return true;
+        };
+        Ui(() => Call("BulkFwUpdateMenuItemClick", null, EventArgs.Empty));
+        Assert.Equal(new[] { "ObvaRo-X", "irNetBox MK-IV" }, types);
     }
 
     [Fact]
@@ -283,14 +309,13 @@ public class MainWindowTests : IDisposable
             }));
             return true;
         };
-        // SetIpViaMacMenuItemClick after its CloseAllWindows: the dialog, the wait, the new search
         mac = "00-20-4A-00-00-99";
-        Assert.Equal(DialogResult.Cancel, Ui(() => new IPConfigDialog().ShowDialog()));
+        Ui(() => Call("SetIpViaMacMenuItemClick", null, EventArgs.Empty));
         Assert.True(WasShown("Unable to set IP address|No device answered to MAC address 00-20-4A-00-00-99"));
+        Assert.Equal(IPAddress.Parse("127.0.0.14"), Sim(20001).IPAddress);
         mac = "00:20:4a:00:00:14";
-        Assert.Equal(DialogResult.OK, Ui(() => new IPConfigDialog().ShowDialog()));
+        Ui(() => Call("SetIpViaMacMenuItemClick", null, EventArgs.Empty));   // the dialog, the wait, the new search
         Assert.Equal(IPAddress.Parse("127.0.0.44"), Sim(20001).IPAddress);
-        Ui(() => Call("SearchForRRs", false, false));
         Assert.Equal("127.0.0.44", Row("irNetBox MK-IV")[2]);
     }
 
@@ -391,9 +416,8 @@ public class MainWindowTests : IDisposable
     }
 
     [Fact]
-    public void PluggingAUsbDeviceIntoTheDevicesFileAddsItToTheList()
+    public void PluggingAUsbDeviceIntoTheDevicesFileAddsItsRowAndUnpluggingRemovesIt()
     {
-        // Unplugging is not tested: RemoveUsbRR calls CloseAUsbDevice, which names WPF windows and fails under Mono.
         string file = Path.GetTempFileName();
         var devices = Newtonsoft.Json.Linq.JArray.Parse(File.ReadAllText(Sample));
         devices.Where(d => (string)d["kind"] == "RRXUSB").ToList().ForEach(d => d.Remove());
@@ -404,6 +428,9 @@ public class MainWindowTests : IDisposable
         File.Copy(Sample, file, true);
         Until(() => Ui(() => Lv.Items.Count) == 10);
         Assert.Equal("- USB Device -", Row("ObvaRo-X Desk")[2]);
+        File.WriteAllText(file, devices.ToString());
+        Until(() => Ui(() => Lv.Items.Count) == 9);
+        Assert.Empty(Shown());
         File.Delete(file);
     }
 

@@ -193,6 +193,11 @@ namespace ObvaRo.DeviceManager
             options.AllowXRR4TypeChange = changeRRTypeCheckBox.Checked;
             options.FwUpdateSource = dirRadioButton.Checked ? FwUpdateSourceType.DIRECTORY : FwUpdateSourceType.URL;
             options.UsbOnlySearch = usbOnlyCheckBox.Checked;
+        }
+
+        /// <summary>Hands the update source to the open HW/FW windows; names WPF windows, so called only when one is open.</summary>
+        internal void UpdateWindowOptions()
+        {
             RR4HwFwInfoWindow.UpdateOptions(options.FwUpdateSource);
             ModAdaptor.ModAdptHwFwInfoWindow.UpdateOptions(options.FwUpdateSource);
             RRXHwFwInfoWindow.UpdateOptions(options.FwUpdateSource);

@@ -592,7 +592,7 @@ namespace ObvaRo.DeviceManager.MainWindow
 
         private void NewDeviceSearch()
         {
-            CloseAllWindows();
+            if (irIOWins.Count + hwFwInfoWins.Count > 0) CloseAllWindows();   // names the WPF windows: only reached when one is open
             ResetGuiComponents();
             SearchForRRs(false, false);
         }
@@ -782,7 +782,7 @@ namespace ObvaRo.DeviceManager.MainWindow
                 if (usbLi == null) return;
                 locInfoList.Remove(usbLi);
             }
-            Invoke(new Action(() => CloseAUsbDevice(sn)));
+            if (irIOWins.Count + hwFwInfoWins.Count > 0) Invoke(new Action(() => CloseAUsbDevice(sn)));
 
             if (IsHandleCreated)
             {
@@ -1214,6 +1214,7 @@ namespace ObvaRo.DeviceManager.MainWindow
             {
                 nonRrXPortSearch = options.NonRRSearch;
                 allowRr4TypeChange = options.AllowXRR4TypeChange;
+                if (hwFwInfoWins.Count > 0) optDlg.UpdateWindowOptions();
             }
         }
 
@@ -1300,7 +1301,7 @@ namespace ObvaRo.DeviceManager.MainWindow
         /// </summary>
         private void SetIpViaMacMenuItemClick(object sender, EventArgs e)
         {
-            CloseAllWindows();
+            if (irIOWins.Count + hwFwInfoWins.Count > 0) CloseAllWindows();   // names the WPF windows: only reached when one is open
             IPConfigDialog pwdDlg = new IPConfigDialog();
             if (pwdDlg.ShowDialog() != DialogResult.OK)
                 return;
@@ -1702,7 +1703,7 @@ namespace ObvaRo.DeviceManager.MainWindow
 
         private void BulkFwUpdateMenuItemClick(object sender, EventArgs e)
         {
-            CloseAllWindows();
+            if (irIOWins.Count + hwFwInfoWins.Count > 0) CloseAllWindows();   // names the WPF windows: only reached when one is open
             BulkInstallDialog bulkDlg = new BulkInstallDialog(locInfoList, options.FwUpdateSource);
             bulkDlg.ShowDialog();
             if (bulkDlg.NewDeviceSearch)
