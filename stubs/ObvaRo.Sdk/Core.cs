@@ -118,7 +118,7 @@ namespace ObvaRo
         public enum ProductId
         {
             UNKNOWN = 0, USB_TIRX = 1, STM32F = 2, ETHERNET_LC = 3, RR31_MK_III = 4, RR31_III_BT = 5,
-            RR_MKV = 6, RR_MKV_BLUETOOTH = 7, RF = 8, BT = 9, RF4CE_X = 10, Bluetooth_X = 11, RR_X = 12
+            RR_MKV = 6, RR_MKV_BLUETOOTH = 7, RF = 8, BT = 9, RF4CE_X = 10, Bluetooth_X = 11, RR_X = 12, MODULE_ADAPTOR = 13
         }
 
         internal ProductDescriptor(ProductId pid, Version version)

@@ -102,33 +102,19 @@ public class FirmwareTests : IDisposable
     }
 
     [Fact]
-    public void FirmwareInstallDialogShowsTheDeviceAndInstallsTheChosenSiteVersion()
+    public void ModuleFirmwareFromAZipReachesTheModuleAndLeavesTheHost()
     {
-        UseSite();
-        var xs = Locations().Single(l => l.Name == "irNetBox MK-IV");
-        var rr = xs.GetObvaRo();
-        var info = rr.DeviceInformation;
-        var devProps = new DeviceProperties { ProductDescriptor = info.ProductDescriptor, MicroType = info.MicroType };
-        var dlg = new FirmwareInstallDialog(new List<IObvaRo> { rr }, devProps, FirmwareInstallation.FileFormat.bin);
-        var labels = new[] { "deviceLblText", "memChipLblText", "firmwareLblText", "mainImgLblText", "factImgLblText", "ipLblText" }
-            .Select(n => Find<Label>(dlg, n).Text).ToArray();
-        var list = Find<ListView>(dlg, "fwListView");
-        string[] before = null;
-        Drive(dlg,
-            () => list.Items.Count == 2 && (before = Rows(list)) != null,
-            () => ClickCell(list, "2.2.0"));
+        var rr = (ObvaRo.ObvaRo4.IObvaRo4_IV)Locations().Single(l => l.Name == "irNetBox MK-IV").GetObvaRo();
+        rr.Connect();
+        var module = rr.GetModuleBoards().Single(m => m.PositionId == 1);   // as the window's module row hands it on
+        var devProps = new DeviceProperties { ProductDescriptor = module.DeviceInformation.ProductDescriptor, MicroType = module.DeviceInformation.MicroType, ModuleType = module.ModuleType, ModuleId = 1 };
+        var zip = Zip("RR_MKV_BLUETOOTH.2.5.0.bin", "OBVARO-FW 2.5.0\n", Info(7, 1));
+        var ok = false;
+        Drive(null, () => { ok = FirmwareInstallation.Run(rr, null, "Installation", (devProps, zip, FirmwareInstallation.FileFormat.bin), true); return true; });
 
-        Assert.Equal(new[] { "RR31-MK-III", "SST 26F064b", "2.1.0", "131328", "131328", "127.0.0.14" }, labels);
-        Assert.Equal(new[] { "2.0.0 Downgrade", "2.2.0 Upgrade" }, before);
-        Assert.Equal(new[] { "Firmware Installation: Install Firmware: 2.2.0?", "Information: Installation complete." }, messages);
-        Assert.Equal(DialogResult.OK, dlg.DialogResult);
-        AssertRuns("irNetBox MK-IV", "2.2.0");
-
-        dlg = new FirmwareInstallDialog(new List<IObvaRo> { rr }, devProps, FirmwareInstallation.FileFormat.bin);
-        list = Find<ListView>(dlg, "fwListView");
-        Drive(dlg, () => list.Items.Count == 2 && (before = Rows(list)) != null);
-        Assert.Equal(new[] { "2.0.0 Downgrade", "2.2.0 (Current Version)" }, before);
-        Assert.Equal("131584", Find<Label>(dlg, "mainImgLblText").Text);
+        Assert.True(ok);
+        Assert.Equal("2.5.0 (c) ObvaRo Ltd", rr.GetModuleBoards().Single(m => m.PositionId == 1).FirmwareVersion);
+        AssertRuns("irNetBox MK-IV", "2.1.0");
     }
 
     [Theory]

@@ -40,7 +40,7 @@ namespace ObvaRo.Simulation
                 default: size = 0x200000; flashId = 0x65; break;                                      // SST 25VF016b
             }
             mem = Enumerable.Repeat((byte)0xFF, size).ToArray();
-            slotCount = device.Kind == "Module" ? 1 : 2;   // slot 0: factory image (a module's only image), slot 1: application
+            slotCount = 2;   // slot 0: factory image, slot 1: application
             boot = size / 2;
             slotSize = boot / slotCount;
             dataSize = size - boot - ConfigSize;

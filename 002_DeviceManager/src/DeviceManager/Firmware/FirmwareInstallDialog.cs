@@ -55,7 +55,8 @@ namespace ObvaRo.DeviceManager.FirmwareInstall{
                 }
 
                 if (!(devProps.ProductDescriptor.Pid == ProductDescriptor.ProductId.USB_TIRX && devProps.IsSecondary)){
-                    var isMk3 = devProps.ProductDescriptor.Pid == ProductDescriptor.ProductId.USB_TIRX || devProps.ProductDescriptor.Pid == ProductDescriptor.ProductId.STM32F;
+                    var isMk3 = devProps.ProductDescriptor.Pid == ProductDescriptor.ProductId.USB_TIRX || devProps.ProductDescriptor.Pid == ProductDescriptor.ProductId.STM32F
+                                || devProps.ProductDescriptor.Pid == ProductDescriptor.ProductId.RR_MKV || devProps.ProductDescriptor.Pid == ProductDescriptor.ProductId.RR_MKV_BLUETOOTH;   // a module: FirmwareInstallation's rule
                     flashInfo = FirmwareInstallation.GetFlashInfo(rr.LocationInformation, isMk3, devProps.ModuleId);
                     firmwareInfo = GetFirmwareVersionString(flashInfo);
                 }
