@@ -15,13 +15,14 @@ namespace ObvaRo.Simulation
     public class SimFlash
     {
         const int ConfigSize = 8192, Chunk = 1024, PageSize = 256, SectorSize = 4096;
+        const int SlotCount = 2;   // slot 0: factory image, slot 1: application
 
         class Transfer { public int Start, Length, Pos, Slot = -1; public bool EndsOnEmpty; }
 
         readonly SimDevice device;
         readonly byte[] mem;
         readonly byte[] cc;     // flash of the module's TI CC co-processor (null: none)
-        readonly int flashId, slotCount, slotSize, boot, dataSize, configStart;
+        readonly int flashId, slotSize, boot, dataSize, configStart;
         readonly int[] sizes;   // image size per slot, -1 = no image
         readonly Dictionary<NativeMessageType, Transfer> transfers = new Dictionary<NativeMessageType, Transfer>();
         readonly byte tiFirmwareType = 1;   // the simulated TI CC co-processors run the standard firmware type
@@ -40,13 +41,12 @@ namespace ObvaRo.Simulation
                 default: size = 0x200000; flashId = 0x65; break;                                      // SST 25VF016b
             }
             mem = Enumerable.Repeat((byte)0xFF, size).ToArray();
-            slotCount = 2;   // slot 0: factory image, slot 1: application
             boot = size / 2;
-            slotSize = boot / slotCount;
+            slotSize = boot / SlotCount;
             dataSize = size - boot - ConfigSize;
             configStart = size - ConfigSize;
-            sizes = new int[slotCount];
-            for (int i = 0; i < slotCount; i++) sizes[i] = Seed(mem, i * slotSize, device.FirmwareVersion);
+            sizes = new int[SlotCount];
+            for (int i = 0; i < SlotCount; i++) sizes[i] = Seed(mem, i * slotSize, device.FirmwareVersion);
             if (device.TiCcFirmwareVersion != null)
                 Seed(cc = Enumerable.Repeat((byte)0xFF, 0x40000).ToArray(), 0, device.TiCcFirmwareVersion);
         }
@@ -81,7 +81,7 @@ namespace ObvaRo.Simulation
                 transfers.Clear();
                 tiInfoRequested = false;
                 hexBase = 0;
-                int slot = !factory && slotCount > 1 && sizes[1] >= 0 ? 1 : 0;
+                int slot = !factory && sizes[1] >= 0 ? 1 : 0;
                 device.FirmwareVersion = string.Join(".", ImageVersion(mem, slot * slotSize)) + Copyright;
                 if (cc != null) device.TiCcFirmwareVersion = string.Join(".", ImageVersion(cc, 0)) + Copyright;
             }
@@ -113,7 +113,7 @@ namespace ObvaRo.Simulation
                     return data.Length == 4 ? Reply(9, BitConverter.GetBytes(BitConverter.ToInt32(data, 0) + 1)) : Reply(99);
                 case NativeMessageType.ID_ERASE:
                     n = IntArg(data);
-                    if (n < 0 || n >= slotCount) return Reply(99);
+                    if (n < 0 || n >= SlotCount) return Reply(99);
                     if (sizes[n] < 0) return Reply(98);
                     EraseSlot(n);
                     return Reply(1);
@@ -130,7 +130,7 @@ namespace ObvaRo.Simulation
                     if (t != null) return Receive(cmd, t, data);
                     n = data.Length == 8 ? BitConverter.ToInt32(data, 0) : -1;
                     int length = data.Length == 8 ? BitConverter.ToInt32(data, 4) : -1;
-                    if (n < 0 || n >= slotCount || length < 0) return Reply(99);
+                    if (n < 0 || n >= SlotCount || length < 0) return Reply(99);
                     if (length > slotSize) return Reply(91);
                     EraseSlot(n);
                     transfers[cmd] = new Transfer { Start = n * slotSize, Length = length, Slot = n };
@@ -138,7 +138,7 @@ namespace ObvaRo.Simulation
                 case NativeMessageType.FLASHLIB_READ_IMAGE:
                     if (data.Length == 0 && t != null) return Send(cmd, t);
                     n = IntArg(data);
-                    if (n < 0 || n >= slotCount) return Reply(99);
+                    if (n < 0 || n >= SlotCount) return Reply(99);
                     if (sizes[n] < 0) return Reply(98);
                     transfers[cmd] = new Transfer { Start = n * slotSize, Length = sizes[n] };
                     return Reply(1);
@@ -256,14 +256,14 @@ namespace ObvaRo.Simulation
             Action<int> add = v => b.AddRange(BitConverter.GetBytes(v));
             add(mem.Length);
             add(flashId);
-            var held = Enumerable.Range(0, slotCount).Where(i => sizes[i] >= 0).ToList();
+            var held = Enumerable.Range(0, SlotCount).Where(i => sizes[i] >= 0).ToList();
             add(held.Count);
             foreach (int i in held)
             {
                 var v = ImageVersion(mem, i * slotSize);
                 add(v[0] << 16 | v[1] << 8 | v[2]);
                 add(sizes[i]);
-                add(i == 0 && slotCount > 1 ? 1 : 0);
+                add(i == 0 ? 1 : 0);
                 add(i * slotSize);
             }
             var fw = Encoding.UTF8.GetBytes(device.FirmwareVersion ?? "");

@@ -592,7 +592,7 @@ namespace ObvaRo.DeviceManager.MainWindow
 
         private void NewDeviceSearch()
         {
-            if (irIOWins.Count + hwFwInfoWins.Count > 0) CloseAllWindows();   // names the WPF windows: only reached when one is open
+            if (DeviceWindowOpen) CloseAllWindows();
             ResetGuiComponents();
             SearchForRRs(false, false);
         }
@@ -782,7 +782,7 @@ namespace ObvaRo.DeviceManager.MainWindow
                 if (usbLi == null) return;
                 locInfoList.Remove(usbLi);
             }
-            if (irIOWins.Count + hwFwInfoWins.Count > 0) Invoke(new Action(() => CloseAUsbDevice(sn)));
+            if (DeviceWindowOpen) Invoke(new Action(() => CloseAUsbDevice(sn)));
 
             if (IsHandleCreated)
             {
@@ -790,6 +790,9 @@ namespace ObvaRo.DeviceManager.MainWindow
                 Invoke(new Action(() => CompleteUsbRemove(sn)));
             }
         }
+
+        // CloseAllWindows and CloseAUsbDevice name the WPF windows (not loadable under Mono): reached only when one is open
+        private bool DeviceWindowOpen => irIOWins.Count + hwFwInfoWins.Count > 0;
 
         private void CloseAUsbDevice(int sn)
         {
@@ -1301,7 +1304,7 @@ namespace ObvaRo.DeviceManager.MainWindow
         /// </summary>
         private void SetIpViaMacMenuItemClick(object sender, EventArgs e)
         {
-            if (irIOWins.Count + hwFwInfoWins.Count > 0) CloseAllWindows();   // names the WPF windows: only reached when one is open
+            if (DeviceWindowOpen) CloseAllWindows();
             IPConfigDialog pwdDlg = new IPConfigDialog();
             if (pwdDlg.ShowDialog() != DialogResult.OK)
                 return;
@@ -1703,7 +1706,7 @@ namespace ObvaRo.DeviceManager.MainWindow
 
         private void BulkFwUpdateMenuItemClick(object sender, EventArgs e)
         {
-            if (irIOWins.Count + hwFwInfoWins.Count > 0) CloseAllWindows();   // names the WPF windows: only reached when one is open
+            if (DeviceWindowOpen) CloseAllWindows();
             BulkInstallDialog bulkDlg = new BulkInstallDialog(locInfoList, options.FwUpdateSource);
             bulkDlg.ShowDialog();
             if (bulkDlg.NewDeviceSearch)
