@@ -137,6 +137,7 @@ namespace ObvaRo.FlashLib
             {
                 string line = stream.ReadLine();
                 if (line == null) break;
+                if (line.Length == 0) continue;
 
                 // Strip leading colon
                 IntelRecord rec = ParseRecord(line.Substring(1, line.Length - 1));
@@ -170,8 +171,7 @@ namespace ObvaRo.FlashLib
                 int result = client.Write(NativeMessageType.FLASHLIB_WRITE_DATA, outputData).Status;
                 if (result != 0)
                 {
-                    Console.WriteLine("Write failed: {0}", result);
-                    return;
+                    throw new Exception(String.Format("Write failed. (Status={0})", result));
                 }
                 outputData = null;
             }

@@ -91,7 +91,7 @@ namespace ObvaRo.FlashLib
 
         static void ReadConfigFormatted(RrClient client, Stream stream)
         {
-            System.Text.StringBuilder b = new System.Text.StringBuilder();
+            MemoryStream b = new MemoryStream();
 
             while (true)
             {
@@ -107,11 +107,11 @@ namespace ObvaRo.FlashLib
                     break;
                 }
                 
-                b.Append( System.Text.Encoding.UTF8.GetString(newData) );
+                b.Write(newData, 0, newData.Length);
             }
             
             var writer = new StreamWriter(stream);
-            writer.Write(b.ToString());
+            writer.Write(System.Text.Encoding.UTF8.GetString(b.ToArray()));
             writer.Flush();
         }
 

@@ -17,8 +17,7 @@ namespace ObvaRo.FlashLib
 
             if (response.Status != 1)
             {
-                Console.WriteLine("\nWriting failed: {0}", response.Status);
-                return;
+                throw new Exception(String.Format("Writing failed. (Status={0})", response.Status));
             }
         }
 
@@ -48,8 +47,9 @@ namespace ObvaRo.FlashLib
                     break;
             }
 
-            if (response.Status == 1)
-                response = client.Write(NativeMessageType.FLASHLIB_WRITE_DATA_PARTITION_GRADUAL, null);
+            if (response.Status != 1)
+                throw new Exception(String.Format("Writing failed. (Status={0})", response.Status));
+            response = client.Write(NativeMessageType.FLASHLIB_WRITE_DATA_PARTITION_GRADUAL, null);
         }
 
         public static void WriteData(RrClient client, Stream stream, uint offset)
@@ -72,8 +72,7 @@ namespace ObvaRo.FlashLib
                 NResponse response = client.Write(NativeMessageType.FLASHLIB_WRITE_DATA_PARTITION, newData);
                 if (response.Status != 1)
                 {
-                    Console.WriteLine("\nWriting failed: {0}", response.Status);
-                    return;
+                    throw new Exception(String.Format("Writing failed. (Status={0})", response.Status));
                 }
 
                 if (bytesToSend <= 0)

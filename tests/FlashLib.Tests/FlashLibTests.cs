@@ -158,6 +158,10 @@ namespace FlashLibTests
                 fs.WriteData(new MemoryStream(data), 0x20000);
                 Assert.Equal(new byte[] { 1, 2, 3 }, Memory("xs", start + 0x10000, 3));
                 Assert.Equal(data, Memory("xs", start + 0x20000, data.Length));
+                uint end = (uint)fs.GetFlashInfo().FlashInfoData.DataPartitionSize;   // past the partition the device refuses
+                Assert.Equal("Writing failed. (Status=91)", Assert.Throws<Exception>(() => fs.WriteData(new byte[] { 1 }, end)).Message);
+                Assert.Equal("Writing failed. (Status=91)", Assert.Throws<Exception>(() => fs.WriteData(new MemoryStream(data), end - 1024)).Message);
+                Assert.Equal("Writing failed. (Status=91)", Assert.Throws<Exception>(() => fs.WriteWebData(new MemoryStream(new byte[end + 1]))).Message);
             }
         }
 
@@ -202,7 +206,23 @@ namespace FlashLibTests
                 Assert.Equal(new byte[] { 0xDE, 0xAD, 0xBE, 0xEF }, module.Flash.TiCcMemory.Skip(0x10020).Take(4));
                 Assert.True(fs.SoftReset());
                 Assert.Equal("3.1.2", fs.GetTiCcFirmwareInfo().FirmwareVersion);
+                var beyond = new StreamReader(new MemoryStream(Encoding.ASCII.GetBytes(":020000040100F9\n:0100000011EE\n")));
+                Assert.Equal("Write failed. (Status=91)", Assert.Throws<Exception>(() => fs.WriteHex(beyond)).Message);
             }
+        }
+
+        // A device that answers every message with the status it is given and no data.
+        class SilentDevice : ObvaRo.RRSystem.FlashLib.IFlashLibDevice
+        {
+            public ObvaRo.ObvaRo4.ObvaRo4ProtocolHandler.ReturnMsg SendNativeCommand(ObvaRo.RRSystem.FlashLib.NativeMessageType cmd, byte[] data, bool waitForReply) =>
+                new ObvaRo.ObvaRo4.ObvaRo4ProtocolHandler.ReturnMsg { nativeMsgType = 0, data = new byte[0] };
+        }
+
+        [Fact]
+        public void WithoutAnEchoFromTheDevice_CallsFail()
+        {
+            using (var fs = new FirmwareService(new RrClient(new SilentDevice(), new ModuleTarget())))
+                Assert.Equal("Firmware echo failed.", Assert.Throws<Exception>(() => fs.WriteImage(1, new MemoryStream(new byte[10]))).Message);
         }
 
         [Fact]

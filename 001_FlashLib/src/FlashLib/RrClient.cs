@@ -138,6 +138,7 @@ namespace ObvaRo.FlashLib {
                 moduleHost.ModuleHostProtocolHandler.SendNativeModuleMessage(moduleId, command, data);
                 moduleReadWait.WaitOne();
                 moduleHost.ModuleHostProtocolHandler.AddIncomingMessageHandler();
+                moduleReadWait.Dispose();
             } 
             else
             {
@@ -168,14 +169,14 @@ namespace ObvaRo.FlashLib {
             var deviceIV = flashLibDevice as IObvaRo4_IV;
             if (deviceIV != null)
             {
-                deviceIV.ResetDevice(false);
+                deviceIV.ResetDevice(factory);
             }
             else
             {
                 var obvaRoX = flashLibDevice as IObvaRoX;
                 if (obvaRoX != null)
                 {
-                    obvaRoX.ResetDevice(false);
+                    obvaRoX.ResetDevice(factory);
                 }
                 else
                 {

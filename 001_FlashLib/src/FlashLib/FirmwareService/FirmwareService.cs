@@ -130,6 +130,7 @@ namespace ObvaRo.FlashLib.FirmwareService {
                         return;
                 }
             }
+            throw new Exception("Firmware echo failed.");
         }
     }
 
