@@ -319,6 +319,7 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
                 Form father = new ExceptionMessageBox(exception) {Icon = this.appIcon};
                 father.ShowDialog();
                 this.CloseDlg();
+                return;
             }
             ((IObvaRo4_IV) this.ObvaRo4).DisplayText(text);
             OnDisplayTextChanged(text);
@@ -373,6 +374,7 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
                     Form father = new ExceptionMessageBox(exception) {Icon = this.appIcon};
                     father.ShowDialog();
                     this.CloseDlg();
+                    return;
                 }
             }
             this.FwUpdate(FirmwareInstallation.FileFormat.bin);
@@ -471,8 +473,9 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
         protected internal void StartLedFlash() {
             try {
                 this.StopCommTest();
-                this.flashThread = Task.Run(this.FlashLeds);
+                this.flashPort = true;
                 this.flashThreadDone = false;
+                this.flashThread = Task.Run(this.FlashLeds);
             } catch (Exception exc) {
                 Form father = new ExceptionMessageBox(exc) {Icon = this.appIcon};
                 father.ShowDialog();
@@ -500,7 +503,6 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
 
         protected void FlashLeds() {
             try {
-                this.flashPort = true;
                 while (this.flashPort) {
                     this.ObvaRo4.SetAllIROutputsEnabled(false);
                     for (int i = 1; i <= this.ObvaRo4.NumIROutputs && this.flashPort; i++) {
@@ -523,6 +525,7 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
             } catch (Exception exc) {
                 Form father = new ExceptionMessageBox(exc) {Icon = this.appIcon};
                 father.ShowDialog();
+                this.flashThreadDone = true;   // closing waits for it
                 this.CloseDlg();
             } finally {
                 this.flashThreadDone = true;

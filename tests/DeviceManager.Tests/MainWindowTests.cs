@@ -258,6 +258,9 @@ public class MainWindowTests : IDisposable
         }
         Ui(() => Lv.SelectedItems.Clear());
         Assert.False(Ui(() => Item("hwFwMenuItem").Enabled));
+        Ui(() => { Select("irNetBox Rack 3"); Select("Desk ObvaRo-3"); });   // another device chosen before the XPort's setup is read
+        Thread.Sleep(1000);
+        Assert.IsType<ObvaRo.DeviceManager.ObvaRo3.RR3Properties>(Ui(() => ((PropertyGrid)Field("devicePropertyGrid")).SelectedObject));
 
         string[] types = null;   // Bulk Firmware Update opens its dialog on the listed devices
         onDialog = f =>
@@ -421,13 +424,27 @@ public class MainWindowTests : IDisposable
         string file = Path.GetTempFileName();
         var devices = Newtonsoft.Json.Linq.JArray.Parse(File.ReadAllText(Sample));
         devices.Where(d => (string)d["kind"] == "RRXUSB").ToList().ForEach(d => d.Remove());
-        File.WriteAllText(file, devices.ToString());
+        var withoutLab = (Newtonsoft.Json.Linq.JArray)devices.DeepClone();
+        withoutLab.Where(d => (string)d["kind"] == "RRXIP").ToList().ForEach(d => d.Remove());
+        File.WriteAllText(file, withoutLab.ToString());
         SimDevices.Load(file);
         Start();
-        Assert.Equal(9, Ui(() => Lv.Items.Count));
+        Assert.Equal(8, Ui(() => Lv.Items.Count));
+        File.WriteAllText(file, devices.ToString());   // a network device switched on after the search, added by its address
+        Until(() => SimDevices.Present.Any(d => d.Name == "ObvaRo-X Lab"));
+        onDialog = f =>
+        {
+            if (!(f is IPAddressDialog)) return false;
+            Ctl<TextBox>(f, "ipTextBox").Text = "127.0.0.16";
+            ((Button)f.AcceptButton).PerformClick();
+            return true;
+        };
+        Ui(() => Call("AddIpMenuItemClick", null, EventArgs.Empty));
+        Until(() => Ui(() => Lv.Items.Count) == 9);
         File.Copy(Sample, file, true);
-        Until(() => Ui(() => Lv.Items.Count) == 10);
+        Until(() => Ui(() => Lv.Items.Count) == 10);   // the added device stays listed
         Assert.Equal("- USB Device -", Row("ObvaRo-X Desk")[2]);
+        Assert.Equal("127.0.0.16", Row("ObvaRo-X Lab")[2]);
         File.WriteAllText(file, devices.ToString());
         Until(() => Ui(() => Lv.Items.Count) == 9);
         Assert.Empty(Shown());

@@ -64,9 +64,10 @@ public class FirmwareTests : IDisposable
         var good = Zip("RR_X.2.2.0.bin", "OBVARO-FW 2.2.0\n", Info(12, 1));
         var bad = Zip("RR_X.2.3.0.bin", "OBVARO-FW 2.3.0\n", null);
         string[] names = null, rowsBefore = null, rowsAfter = null;
+        var ticks = 0;
         Drive(dlg,
-            () => { names = combo.Items.Cast<object>().Select(i => i.ToString()).ToArray(); combo.SelectedIndex = 0; return true; },
-            () => list.Items.Count == 2 && Click(Find<CheckBox>(dlg, "selAllCheckBox")),
+            () => { names = combo.Items.Cast<object>().Select(i => i.ToString()).ToArray(); combo.SelectedIndex = 1; combo.SelectedIndex = 0; return true; },
+            () => list.Items.Count >= 2 && ++ticks > 10 && Click(Find<CheckBox>(dlg, "selAllCheckBox")),   // a second on: only this type's rows
             () => { rowsBefore = Rows(list); fileToOpen = good; return Click(Find<Button>(dlg, "fwUpdateButton")); },
             () => { rowsAfter = Rows(list); fileToOpen = bad; return Click(Find<Button>(dlg, "fwUpdateButton")); });
 
@@ -86,6 +87,7 @@ public class FirmwareTests : IDisposable
     public void BulkUpdateFromSiteOntoAFactoryModeDeviceAsksForANewSearch()
     {
         UseSite();
+        File.WriteAllText(Path.Combine(Path.GetTempPath(), "RR_X.2.2.0.bin.zip"), "left by a broken download");   // the site's copy is installed
         Sim("ObvaRo-X Desk").IsFactoryMode = true;
         var dlg = new BulkInstallDialog(Locations(), OptionValues.FwUpdateSourceType.URL);
         var list = Find<ListView>(dlg, "rrTypeListView");
@@ -115,6 +117,32 @@ public class FirmwareTests : IDisposable
         Assert.True(ok);
         Assert.Equal("2.5.0 (c) ObvaRo Ltd", rr.GetModuleBoards().Single(m => m.PositionId == 1).FirmwareVersion);
         AssertRuns("irNetBox MK-IV", "2.1.0");
+    }
+
+    [Fact]
+    public void UpdateCheckOfAWindowShowsTheSearchFailedWhenTheSiteAnswersNoXml()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        new Thread(() =>
+        {
+            using (var client = listener.AcceptTcpClient())
+            using (var stream = client.GetStream())
+            {
+                var reader = new StreamReader(stream, Encoding.ASCII);
+                while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+                var answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 15\r\nConnection: close\r\n\r\nbusy, try later");
+                stream.Write(answer, 0, answer.Length);
+            }
+        }) { IsBackground = true }.Start();
+        WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+        var info = Locations().Single(l => l.Name == "ObvaRo-X Lab").GetObvaRo().DeviceInformation;
+        var update = true;
+        Drive(null, () => { update = FirmwareUpdateSearch.CheckForUpdate(new DeviceProperties { ProductDescriptor = info.ProductDescriptor, MicroType = info.MicroType }, "2.0.0"); return true; });
+        listener.Stop();
+
+        Assert.False(update);
+        Assert.StartsWith("Search for available firmware failed: ", Assert.Single(messages));
     }
 
     [Theory]

@@ -134,7 +134,7 @@ namespace ObvaRo.DeviceManager.FirmwareInstall{
             try{
                 firmwareList = FirmwareUpdateSearch.DoSearch(devProps, flashId);
             }
-            catch (WebException e){
+            catch (Exception e){
                 if (ts.Token.IsCancellationRequested) return;
                 CustomMessageBox.ShowDialog(e.Message, "Search for available firmware failed", CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Error);
             }
@@ -247,7 +247,7 @@ namespace ObvaRo.DeviceManager.FirmwareInstall{
             var fileName = FirmwareVersionUtil.GetFirmwareFileName(productId, isSecondary, fwString, fileFormat);
             var fullFileNameZip = fileName + ".zip";
             var fullFileNameZipTemp = System.IO.Path.GetTempPath() + fullFileNameZip;
-            if (System.IO.File.Exists(fullFileNameZipTemp)) return fullFileNameZipTemp;
+            if (System.IO.File.Exists(fullFileNameZipTemp)) System.IO.File.Delete(fullFileNameZipTemp);   // always the site's copy
             using (var client = new WebClient()){
                 client.DownloadFile(@"http://www.device-vendor.example/downloads/firmware/" + fullFileNameZip, fullFileNameZipTemp);
             }

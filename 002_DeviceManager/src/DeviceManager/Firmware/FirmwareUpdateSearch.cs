@@ -40,7 +40,7 @@ namespace ObvaRo.DeviceManager.FirmwareInstall{
             try{
                 firmwareList = DoSearch(devProps, flashId);
             }
-            catch (WebException e){
+            catch (Exception e){
                 CustomMessageBox.ShowDialog(e.Message, "Search for available firmware failed", CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Error);
             }
 
@@ -120,8 +120,8 @@ namespace ObvaRo.DeviceManager.FirmwareInstall{
 
             var versionsXml = productInfoXml.Element("Versions");
 
-            // Without a Versions container there is nothing to match against.
-            if (versionsXml == null) return false;
+            // Without a Versions container there is no version to match against.
+            if (versionsXml == null && xeList.Contains(XElements.VERSION_ID)) return false;
 
             var foundMatch = false;
             foreach (var xe in xeList)

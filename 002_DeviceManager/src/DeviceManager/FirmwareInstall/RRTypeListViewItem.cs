@@ -37,6 +37,7 @@ namespace ObvaRo.DeviceManager.FirmwareInstall
                     else
                     {
                         Enabled = true;
+                        ForeColor = SystemColors.WindowText;
                     }
                 }
                 catch (Exception)

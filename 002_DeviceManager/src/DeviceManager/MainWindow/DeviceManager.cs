@@ -687,11 +687,14 @@ namespace ObvaRo.DeviceManager.MainWindow
         private void DisplayXPortConfigInfo(ObvaRo4XPortLocationInfo rr4XPortLocInfo)
         {
             NodeSetup nodeSetup             = LoadNodeSetup(rr4XPortLocInfo);
-            rr4Properties                   = new RR4XPortProperties(rr4XPortLocInfo, nodeSetup);
-            rr4Properties.PropertyChanged   += OnDevicePropertyChanged;
             devicePropertyGrid.Invoke((MethodInvoker)(() =>
             {
-                devicePropertyGrid.SelectedObject = rr4Properties;
+                if (rr4XPortLocInfo.Equals(currentLocationInfo))   // still the selected device
+                {
+                    rr4Properties                   = new RR4XPortProperties(rr4XPortLocInfo, nodeSetup);
+                    rr4Properties.PropertyChanged   += OnDevicePropertyChanged;
+                    devicePropertyGrid.SelectedObject = rr4Properties;
+                }
                 DeviceListViewItem rrlvi = deviceListView.Items.Cast<DeviceListViewItem>().SingleOrDefault(i=> i.LocationInfo.Equals(rr4XPortLocInfo));
                 if (rrlvi != null)
                 {
@@ -801,6 +804,7 @@ namespace ObvaRo.DeviceManager.MainWindow
             {
                 rrxUnplugged = true;
                 win.CloseDlg();
+                rrxUnplugged = false;
             }
             else
             {
@@ -812,6 +816,7 @@ namespace ObvaRo.DeviceManager.MainWindow
                 return;
             rrxUnplugged = true;
             w2.CloseDlg();
+            rrxUnplugged = false;
         }
 
         private void CompleteUsbRemove(int sn)
@@ -1295,6 +1300,7 @@ namespace ObvaRo.DeviceManager.MainWindow
             }
 
             // Ok to add it to the list
+            lock (locInfoListLock) locInfoList.Add(locInfo);
             var rrlvi = new DeviceListViewItem(locInfo);
             deviceListView.Items.Add(rrlvi);
         }

@@ -26,7 +26,11 @@ namespace ObvaRo.DeviceManager.MainWindow
             if (form.IsHandleCreated)
                 form.Invoke(action);
             else
-                form.HandleCreated += (_, __) => form.BeginInvoke(action);
+            {
+                EventHandler created = null;
+                created = (_, __) => { form.HandleCreated -= created; form.BeginInvoke(action); };
+                form.HandleCreated += created;
+            }
         }
     }
 }

@@ -287,7 +287,7 @@ namespace ObvaRo.DeviceManager.ObvaRoPicoUi
             }
 
             HwFwProp prop = (HwFwProp)Enum.Parse(typeof(HwFwProp), item.Prop.ToUpper().Replace(":", "").Replace(" ", "_"));
-            HwFwPropCat propCat = (HwFwPropCat)Enum.Parse(typeof(HwFwPropCat), item.PropCat.ToUpper().Replace(": ", "").Replace(" ", "_"));
+            HwFwPropCat propCat = (HwFwPropCat)Enum.Parse(typeof(HwFwPropCat), System.Text.RegularExpressions.Regex.Replace(item.PropCat, @"[\d-]", string.Empty).ToUpper().Replace(": ", "").Replace(" ", "_"));
 
             this.SetRrPicoProps(item, propCat, prop);
         }
@@ -368,9 +368,11 @@ namespace ObvaRo.DeviceManager.ObvaRoPicoUi
                     switch (prop)
                     {
                         case HwFwProp.XMOS_FIRMWARE_DOWNLOAD:
+                            this.devProps.IsSecondary = false;
                             this.FwUpdate(FirmwareInstallation.FileFormat.bin);
                             break;
                         case HwFwProp.TI_TIVA_FIRMWARE_DOWNLOAD:
+                            this.devProps.IsSecondary = false;
                             this.FwUpdate(FirmwareInstallation.FileFormat.bin);
                             break;
                         case HwFwProp.TI_CC_FIRMWARE_DOWNLOAD:

@@ -230,7 +230,7 @@ namespace ObvaRo.DeviceManager.ObvaRoPicoUi {
             try {
                 var dro = DragDropDataObject.FromXML(xmlIRData);
 
-                irpdo = dro as IrPacketDragDropDataObject;
+                irpdo = dro as IrPacketDragDropDataObject ?? irpdo;
                 if (irpdo?.IRPacket != null) {
                     CustomMessageBox.ShowDialog($"IR signal: {irpdo.DeviceName}->{irpdo.IRPacket.Name} added to {appName}.", "Added IR Signal");
                     LearnSig = false;

@@ -513,6 +513,7 @@ namespace ObvaRo.DeviceManager.RRX
                     };
                     dialog.ShowDialog();
                     CloseDlg();
+                    return;
                 }
             }
 

@@ -203,7 +203,7 @@ namespace ObvaRo.DeviceManager.RRX
             try
             {
                 DragDropDataObject dropDdo = DragDropDataObject.FromXML(xml);
-                this.irpdo = dropDdo as IrPacketDragDropDataObject;
+                this.irpdo = dropDdo as IrPacketDragDropDataObject ?? this.irpdo;
                 if (this.irpdo?.IRPacket != null)
                 {
                     CustomMessageBox.ShowDialog("IR signal: " + this.irpdo.DeviceName + "->" + this.irpdo.IRPacket.Name + " added to " + this.appName + ".", "Added IR Signal");
@@ -237,10 +237,8 @@ namespace ObvaRo.DeviceManager.RRX
             RRProp item = sender as RRProp;
             if (item == null) return;
             Regex rRegex = new Regex("[^a-zA-Z]");
-            item.PropCat = rRegex.Replace(item.PropCat, "");
-            rrxIrIOPropCat propCat = (rrxIrIOPropCat)Enum.Parse(typeof(rrxIrIOPropCat), item.PropCat);
-            item.Prop = rRegex.Replace(item.Prop, "");
-            rrxIrIOProp prop = (rrxIrIOProp)Enum.Parse(typeof(rrxIrIOProp), item.Prop);
+            rrxIrIOPropCat propCat = (rrxIrIOPropCat)Enum.Parse(typeof(rrxIrIOPropCat), rRegex.Replace(item.PropCat, ""));
+            rrxIrIOProp prop = (rrxIrIOProp)Enum.Parse(typeof(rrxIrIOProp), rRegex.Replace(item.Prop, ""));
             RRXIrIOProperties rrxIrIOProps = new RRXIrIOProperties(this.ObvaRoX);
             try
             {

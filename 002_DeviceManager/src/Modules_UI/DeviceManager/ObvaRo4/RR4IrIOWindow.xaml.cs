@@ -319,8 +319,9 @@ namespace ObvaRo.DeviceManager.ObvaRo4
             try
             {
                 this.StopCommTest();
-                this.flashThread = System.Threading.Tasks.Task.Run(this.FlashLeds);
+                this.flashPort = true;
                 this.flashThreadDone = false;
+                this.flashThread = System.Threading.Tasks.Task.Run(this.FlashLeds);
             } 
             catch(Exception e)
             {
@@ -335,8 +336,6 @@ namespace ObvaRo.DeviceManager.ObvaRo4
         {
             try
             {
-                this.flashPort = true;
-
                 while (this.flashPort)
                 {
                     this.ObvaRo4.SetAllIROutputsEnabled(false);
@@ -356,6 +355,7 @@ namespace ObvaRo.DeviceManager.ObvaRo4
             {
                 Form ed = new ExceptionMessageBox(e) { Icon = this.appIcon };
                 ed.ShowDialog();
+                this.flashThreadDone = true;   // closing waits for it
                 this.CloseDlg();
             }
             finally
@@ -411,7 +411,7 @@ namespace ObvaRo.DeviceManager.ObvaRo4
                 this.powerLevelDP.SingleIrOutputChanged -= this.OnSingleIrOutputChanged;
                 RR4HwFwInfoWindow.DisplayTextChanged -= this.PaintPanelDisplay;
             }
-            else
+            else if (this.ledView != null)   // none in factory mode
             {
                 this.ObvaRo4.IROutputsChanged -= this.ledView.OnIrOutputsChanged;
                 this.ledView.SingleIrOutputChanged -= this.OnSingleIrOutputChanged;
@@ -801,7 +801,7 @@ namespace ObvaRo.DeviceManager.ObvaRo4
             try
             {
                 var ddo = ObvaRo.DragDrop.DragDropDataObject.FromXML(data);
-                irpdo = ddo as ObvaRo.DragDrop.IrPacketDragDropDataObject;
+                irpdo = ddo as ObvaRo.DragDrop.IrPacketDragDropDataObject ?? irpdo;
                 if (irpdo?.IRPacket != null)
                 {
                     CustomMessageBox.ShowDialog(

@@ -19,6 +19,7 @@ namespace ObvaRo.DeviceManager.FirmwareInstall
         private static OptionValues.FwUpdateSourceType fwUpdateSource;
         internal bool NewDeviceSearch;
         private ProgressBarDialog pbDlg;
+        private IEnumerable<LocationInfo> listedLocInfos;   // the devices of the type chosen last
 
         private IContainer components;
         private ComboBox rrTypeComboBox;
@@ -77,6 +78,7 @@ namespace ObvaRo.DeviceManager.FirmwareInstall
                     throw new ArgumentOutOfRangeException();
             }
 
+            listedLocInfos = rrTypeLocInfoList;
             Task.Run(() => ListRRs(rrTypeLocInfoList));
         }
 
@@ -85,7 +87,7 @@ namespace ObvaRo.DeviceManager.FirmwareInstall
         /// </summary>
         private void ListRRs(IEnumerable<LocationInfo> rrTypeLocInfoList)
         {
-            rrTypeListView.Invoke((Action) delegate { rrTypeListView.Items.Clear(); });
+            rrTypeListView.Invoke((Action) delegate { if (rrTypeLocInfoList == listedLocInfos) rrTypeListView.Items.Clear(); });
 
             foreach (var lvi in rrTypeLocInfoList.Select(locInfo => new RrTypeListViewItem(locInfo)))
             {
@@ -94,6 +96,7 @@ namespace ObvaRo.DeviceManager.FirmwareInstall
                     lvi.SetGui();
                     rrTypeListView.Invoke((Action)delegate
                     {
+                        if (rrTypeLocInfoList != listedLocInfos) return;   // another type was chosen since
                         rrTypeListView.Items.Add(lvi);
                         rrTypeListView.Refresh();
                     });
@@ -109,7 +112,12 @@ namespace ObvaRo.DeviceManager.FirmwareInstall
                 .ToList();
 
             // Get DeviceInformation for first non-zero DeviceInformation - it is not set for devices in "factory mode" and therefore can't be used.
-            var devInfo = checkedRrs.First().DeviceInformation;
+            var devInfo = checkedRrs.FirstOrDefault(rr => rr != null)?.DeviceInformation;
+            if (devInfo == null)
+            {
+                BulkFirmwareInstallation(checkedRrs, new DeviceProperties(), FirmwareInstallation.FileFormat.bin);   // shows each as not supported
+                return;
+            }
             var i = 0;
             while (devInfo.ProductDescriptor.Version.Equals(new Version(0, 0)))
             {
@@ -119,7 +127,7 @@ namespace ObvaRo.DeviceManager.FirmwareInstall
                     // factory mode
                     break;
                 }
-                devInfo = checkedRrs.ElementAt(i).DeviceInformation;
+                devInfo = checkedRrs.ElementAt(i)?.DeviceInformation ?? devInfo;
             }
 
             var devProps = new DeviceProperties {ProductDescriptor = devInfo.ProductDescriptor, MicroType = devInfo.MicroType};
@@ -154,7 +162,9 @@ namespace ObvaRo.DeviceManager.FirmwareInstall
                 case OptionValues.FwUpdateSourceType.URL:
                     var fwInstallDialog = new FirmwareInstallDialog(rrs, devProps, fileFormat, (Location, Size));
                     fwInstallDialog.FwInstallCompleted += OnFwInstallCompleted;
-                    if (fwInstallDialog.ShowDialog() != DialogResult.OK)
+                    var installResult = fwInstallDialog.ShowDialog();
+                    fwInstallDialog.Dispose();
+                    if (installResult != DialogResult.OK)
                     {
                         return;
                     }
@@ -210,6 +220,7 @@ namespace ObvaRo.DeviceManager.FirmwareInstall
                     pbDlg = new ProgressBarDialog(this, "Device Restart", "Waiting for restart...", false);
                     pbDlg.RunWait(15000);
                     pbDlg.ShowDialog();
+                    pbDlg.Dispose();
                 }
                 rrListViewItem.UpdateFwVersion();
                 rrListViewItem.BackColor = ColorTranslator.FromHtml("#8ef260");

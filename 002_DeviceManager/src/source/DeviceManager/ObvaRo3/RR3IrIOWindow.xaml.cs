@@ -249,7 +249,7 @@ namespace ObvaRo.DeviceManager.ObvaRo3
             try
             {
                 var dddo = DragDropDataObject.FromXML(data);
-                this.irpdo = dddo as IrPacketDragDropDataObject;
+                this.irpdo = dddo as IrPacketDragDropDataObject ?? this.irpdo;
                 if (this.irpdo?.IRPacket != null)
                 {
                     CustomMessageBox.ShowDialog("IR signal: " + this.irpdo.DeviceName + "->" + this.irpdo.IRPacket.Name + " added to " + this.appName + ".", "Added IR Signal", CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Information);
