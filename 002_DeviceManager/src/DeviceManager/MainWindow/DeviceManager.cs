@@ -1675,7 +1675,8 @@ namespace ObvaRo.DeviceManager.MainWindow
             ns.SetConfiguration(rrt);
             // Reset the XPort
             XPortRestart();
-            return new ObvaRo4XPortLocationInfo(rr4LocInfo.MACAddress, rr4LocInfo.IPAddress, rr4LocInfo.XPortFirmwareVersion.ToString(), rrt );
+            var xpFw = rr4LocInfo.XPortFirmwareVersion == ObvaRo4XPortLocationInfo.XPORT_FIRMWARE.NONE ? ns.XPortFirmware : rr4LocInfo.XPortFirmwareVersion;   // as read from the setup when the DID had none
+            return new ObvaRo4XPortLocationInfo(rr4LocInfo.MACAddress, rr4LocInfo.IPAddress, xpFw.ToString(), rrt );
         }
 
         private void XPortRestart()
