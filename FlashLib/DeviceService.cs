@@ -18,36 +18,36 @@ namespace ObvaRo.FlashLib
             {
                 return devices;
             }
-            var lis = new List<Type>
+            var deviceTypes = new List<Type>
             {
                 typeof(ObvaRo.ObvaRo4.StreamIO.IP.ObvaRo4IPStreamIO),
                 typeof(ObvaRo.Module.ModuleAdaptor),
                 typeof(ObvaRo.ObvaRo4.StreamIO.X.ObvaRoXUsbDevice)
             };
 
-            var lis2 = new List<LocationInfo>();
-            var tasklis = new List<Task<object>>();
-            foreach (var type in lis)
+            var foundDevices = new List<LocationInfo>();
+            var findTasks = new List<Task<object>>();
+            foreach (var type in deviceTypes)
             {
                 var method = type.GetMethod("FindDevices",
                     System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public,
                     null, Type.EmptyTypes, null);
                 if (method != null)
                 {
-                    tasklis.Add(
+                    findTasks.Add(
                         Task.Run<object>(() => method.Invoke(null, null))
                     );
                 }
             }
 
-            Task.WaitAll(tasklis.ToArray());
+            Task.WaitAll(findTasks.ToArray());
 
-            foreach (List<LocationInfo> l in tasklis.Select(task => task.Result).OfType<List<LocationInfo>>())
+            foreach (List<LocationInfo> found in findTasks.Select(task => task.Result).OfType<List<LocationInfo>>())
             {
-                lis2.AddRange(l);
+                foundDevices.AddRange(found);
             }
 
-            devices = lis2;
+            devices = foundDevices;
             return devices;
         }
 

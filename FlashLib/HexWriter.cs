@@ -98,7 +98,7 @@ namespace ObvaRo.FlashLib
 
         static private List<IntelRecord> Compress(List<IntelRecord> recs)
         {
-            List<IntelRecord> lis = new List<IntelRecord>();
+            List<IntelRecord> compressed = new List<IntelRecord>();
             for (int i = 0; i < recs.Count; i++)
             {
                 ushort addrStart = (ushort)((recs[i].addr[0] << 8) + recs[i].addr[1]);
@@ -113,20 +113,20 @@ namespace ObvaRo.FlashLib
                         rec.data = ConcatByte(recs[i].data, recs[i + 1].data);
                         rec.len = (byte)(recs[i].len + recs[i + 1].len);
                         rec.recordType = 0;
-                        lis.Add(rec);
+                        compressed.Add(rec);
                         i++;
                     }
                     else
                     {
-                        lis.Add(recs[i]);
+                        compressed.Add(recs[i]);
                     }
                 }
                 else
                 {
-                    lis.Add(recs[i]);
+                    compressed.Add(recs[i]);
                 }
             }
-            return lis;
+            return compressed;
         }
 
         static public void WriteHex(RrClient client, StreamReader stream, byte module, Action<int> writeProgress)

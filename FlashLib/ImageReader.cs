@@ -61,7 +61,6 @@ namespace ObvaRo.FlashLib
         static  void ReadConfigRaw(RrClient client, Stream stream)
         {
             NResponse result = client.Write(NativeMessageType.FLASHLIB_READ_CONFIG, null);
-            int totalBytesRead = 0;
 
             if (result.Status != 1)
             {
@@ -78,8 +77,6 @@ namespace ObvaRo.FlashLib
                     throw new Exception(String.Format("Failure whilst reading. (Status={0})", result.Status));
                 }
 
-                totalBytesRead += newData.Length;
-
                 if (newData.Length == 0)
                 {
                     break;
@@ -91,7 +88,7 @@ namespace ObvaRo.FlashLib
 
         static void ReadConfigFormatted(RrClient client, Stream stream)
         {
-            MemoryStream b = new MemoryStream();
+            MemoryStream buffer = new MemoryStream();
 
             while (true)
             {
@@ -107,11 +104,11 @@ namespace ObvaRo.FlashLib
                     break;
                 }
                 
-                b.Write(newData, 0, newData.Length);
+                buffer.Write(newData, 0, newData.Length);
             }
             
             var writer = new StreamWriter(stream);
-            writer.Write(System.Text.Encoding.UTF8.GetString(b.ToArray()));
+            writer.Write(System.Text.Encoding.UTF8.GetString(buffer.ToArray()));
             writer.Flush();
         }
 

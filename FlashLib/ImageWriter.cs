@@ -49,7 +49,7 @@ namespace ObvaRo.FlashLib
 
             if (response.Status != 1)
                 throw new Exception(String.Format("Writing failed. (Status={0})", response.Status));
-            response = client.Write(NativeMessageType.FLASHLIB_WRITE_DATA_PARTITION_GRADUAL, null);
+            client.Write(NativeMessageType.FLASHLIB_WRITE_DATA_PARTITION_GRADUAL, null);
         }
 
         public static void WriteData(RrClient client, Stream stream, uint offset)

@@ -16,7 +16,7 @@ namespace ObvaRo.FlashLib
         public static TiCcFirmwareInfo GetTiCcFirmwareInfo(RrClient client)
         {
             NativeMessageType firstMessage = NativeMessageType.FLASHLIB_GET_TI_CC_FIRMWARE_INFO;
-            NResponse firstResult = client.Write(firstMessage, null);
+            client.Write(firstMessage, null);
             NResponse result = client.Write(firstMessage, null);
             return new TiCcFirmwareInfo(result.Data);
         }

@@ -144,8 +144,7 @@ namespace ObvaRo.FlashLib {
             {
                
                 ObvaRo4ProtocolHandler.ReturnMsg retMsg = flashLibDevice.SendNativeCommand(command, data, true);
-                byte status = retMsg.nativeMsgType;
-                response = new NResponse() {Status = status, Data = retMsg.data};
+                response = new NResponse() {Status = retMsg.nativeMsgType, Data = retMsg.data};
             }
 
             if (response.Error != 0)

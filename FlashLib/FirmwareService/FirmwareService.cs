@@ -54,9 +54,9 @@ namespace ObvaRo.FlashLib.FirmwareService {
         public bool Erase(int imageNumber)
         {
             this.VerifyConnection();
-            var possibleData = BitConverter.GetBytes(imageNumber);
-            var response = this.client.Write(NativeMessageType.ID_ERASE, possibleData);
-            return (response.Status == 1 ? true : false);
+            var imageNumberBytes = BitConverter.GetBytes(imageNumber);
+            var response = this.client.Write(NativeMessageType.ID_ERASE, imageNumberBytes);
+            return response.Status == 1;
         }
 
         public void ReadConfig(Stream stream, bool formatted = true)
@@ -110,23 +110,23 @@ namespace ObvaRo.FlashLib.FirmwareService {
         {
             Random rand = new Random();
             int echo = rand.Next(int.MaxValue-1);
-            byte[] possibleData = BitConverter.GetBytes(echo);
+            byte[] echoBytes = BitConverter.GetBytes(echo);
             int tryCount = 0;
             
             while (tryCount++ < 5)
             {
-                var response = this.client.Write(NativeMessageType.ID_ECHO, possibleData);
+                var response = this.client.Write(NativeMessageType.ID_ECHO, echoBytes);
                 switch (response.Status)
                 {
                     case 9:
                         if (BitConverter.ToInt32(response.Data, 0) == echo + 1)
                         {
-                            Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceVerbose, "Firmware echo verified.", "FLASHLIB-COMMAND");
+                            Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceVerbose, "Firmware echo verified.", FlashLibDefs.flashLibTraceCategory);
                             return;
                         }
                         break;
                     case 99:
-                        Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceWarning,  "Firmware echo assumed (possibly old factory image).", "FLASHLIB-COMMAND");
+                        Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceWarning,  "Firmware echo assumed (possibly old factory image).", FlashLibDefs.flashLibTraceCategory);
                         return;
                 }
             }

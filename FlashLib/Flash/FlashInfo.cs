@@ -49,7 +49,7 @@ namespace ObvaRo.FlashLib.Flash
             sb.Append($"  Capacity: {this.FlashSize} bytes.\n");
 
             string flashIdDesc = Enum.GetName(typeof (FlashLibDefs.FlashIds), this.FlashId) ??
-                      Enum.GetName(typeof (FlashLibDefs.FlashIds), 0);
+                      Enum.GetName(typeof (FlashLibDefs.FlashIds), FlashLibDefs.FlashIds.UNKNOWN);
             sb.Append(string.Format("  Type: '{0}' ({1}).\n", flashIdDesc, this.FlashId));
             if (this.FlashInfoData != null) {
                 sb.Append($"  PageSize: {this.FlashInfoData.PageSize}.\n");

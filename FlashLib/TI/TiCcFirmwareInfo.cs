@@ -16,10 +16,10 @@ namespace ObvaRo.FlashLib.TI {
         public TiCcFirmwareInfo(byte[] infoBytes)
         {
             if (infoBytes.Length != 2) throw new Exception("Expecting two bytes of firmware information.");
-            byte b1 = infoBytes[0];
-            this.MajorVersion = (b1 >> 5) & 0x7;
-            this.MinorVersion = (b1 >> 2) & 0x7;
-            this.Revision = b1 & 0x3;
+            byte versionByte = infoBytes[0];
+            this.MajorVersion = (versionByte >> 5) & 0x7;
+            this.MinorVersion = (versionByte >> 2) & 0x7;
+            this.Revision = versionByte & 0x3;
             this.FirmwareTypeByte = infoBytes[1];
             if (Enum.IsDefined(typeof(FirmwareTypes), this.FirmwareTypeByte))
             {
