@@ -255,7 +255,7 @@ namespace ObvaRo.DeviceManager.ObvaRo4
                 }
                 else
                 {
-                    this.ObvaRo4.EnableIROutput(eMKII.SelectedPort, (int)OutputListUtil.OutputPowerToInt(eMKII.OutputPower));
+                    this.ObvaRo4.EnableIROutput(eMKII.SelectedPort, OutputListUtil.OutputPowerToInt(eMKII.OutputPower));
                 }
             }
             else if (e is LEDView.MKIIILedOpChangedEventArgs eMkiii)
@@ -341,7 +341,7 @@ namespace ObvaRo.DeviceManager.ObvaRo4
                     this.ObvaRo4.SetAllIROutputsEnabled(false);
                     for (int port = 1; (port <= this.ObvaRo4.NumIROutputs) && this.flashPort; port++)
                     {
-                        this.ObvaRo4.EnableIROutput(port, (int)OutputListUtil.OutputPowerToInt(OutputPower.Low));
+                        this.ObvaRo4.EnableIROutput(port, OutputListUtil.OutputPowerToInt(OutputPower.Low));
                         if (this.flashPort) { Thread.Sleep(30 + port); }
                         this.ObvaRo4.DisableIROutput(port);
                     }
