@@ -196,17 +196,17 @@ namespace ObvaRo.DeviceManager.ObvaRo4
 
         private void SetListView()
         {
-            IrIOPropertyItems ls;
+            IrIOPropertyItems propItems;
             if (LocationInfo.IsMKIV(this.rr4Type))
             {
-                ls = new IrIOPropertyItems(new RR4XSIrIOProperties((IObvaRo4_IV)this.ObvaRo4));
+                propItems = new IrIOPropertyItems(new RR4XSIrIOProperties((IObvaRo4_IV)this.ObvaRo4));
             }
             else
             {
-                ls = new IrIOPropertyItems(new RR4IrIOProperties(this.ObvaRo4));
+                propItems = new IrIOPropertyItems(new RR4IrIOProperties(this.ObvaRo4));
             }
-            this.propLv.ItemsSource = ls;
-            foreach (RRProp row in ls) row.DataChanged += this.Rr4PropChanged;
+            this.propLv.ItemsSource = propItems;
+            foreach (RRProp row in propItems) row.DataChanged += this.Rr4PropChanged;
             System.Windows.Data.CollectionView cv = (System.Windows.Data.CollectionView)System.Windows.Data.CollectionViewSource.GetDefaultView(this.propLv.ItemsSource);
             System.Windows.Data.PropertyGroupDescription groupDescription = new System.Windows.Data.PropertyGroupDescription("PropCat");
             cv.GroupDescriptions.Add(groupDescription);
@@ -850,9 +850,9 @@ namespace ObvaRo.DeviceManager.ObvaRo4
                 return;
             }
 
-            var r = new Regex("[^a-zA-Z]"); // Removal of "(ms)" or "(Hz)" etc from prop category bar.
-            var propCat = (rr4IrIOPropCat) Enum.Parse(typeof(rr4IrIOPropCat), r.Replace(item.PropCat, ""));
-            var prop = (rr4IrIOProp) Enum.Parse(typeof(rr4IrIOProp), r.Replace(item.Prop, ""));
+            var nonLetters = new Regex("[^a-zA-Z]"); // Removal of "(ms)" or "(Hz)" etc from prop category bar.
+            var propCat = (rr4IrIOPropCat) Enum.Parse(typeof(rr4IrIOPropCat), nonLetters.Replace(item.PropCat, ""));
+            var prop = (rr4IrIOProp) Enum.Parse(typeof(rr4IrIOProp), nonLetters.Replace(item.Prop, ""));
 
             try
             {
@@ -897,8 +897,8 @@ namespace ObvaRo.DeviceManager.ObvaRo4
                 case rr4IrIOPropCat.DisplayConfiguration:
 					if (prop == rr4IrIOProp.IRDisplayMode)
 					{
-						var rr4IrIoProps4 = new RR4XSIrIOProperties((IObvaRo4_IV)this.ObvaRo4);
-						rr4IrIoProps4.DisplayMode = (RR4XSIrIOProperties.IrDisplayMode)Enum.Parse(typeof(RR4XSIrIOProperties.IrDisplayMode), 
+						var xsIrIoProps = new RR4XSIrIOProperties((IObvaRo4_IV)this.ObvaRo4);
+						xsIrIoProps.DisplayMode = (RR4XSIrIOProperties.IrDisplayMode)Enum.Parse(typeof(RR4XSIrIOProperties.IrDisplayMode), 
 							Convert.ToString(item.PropValue));
 					}
                     break;
@@ -982,8 +982,8 @@ namespace ObvaRo.DeviceManager.ObvaRo4
                     return true;
                 }
 
-                var tmpPwrLvl = ObvaRo.ObvaRo4.OutputListUtil.OutputListToOutputPowerArray(this.ledView.Mk3LedState, this.ObvaRo4.NumIROutputs);
-                this.irGroup.MkIIOutputList = ConvertOutputPowerArrayToDictionary(tmpPwrLvl);
+                var powerLevels = ObvaRo.ObvaRo4.OutputListUtil.OutputListToOutputPowerArray(this.ledView.Mk3LedState, this.ObvaRo4.NumIROutputs);
+                this.irGroup.MkIIOutputList = ConvertOutputPowerArrayToDictionary(powerLevels);
                 
                 this.irGroup.OutputList = null;
                 if (this.irGroup.MkIIOutputList == null)
@@ -991,9 +991,9 @@ namespace ObvaRo.DeviceManager.ObvaRo4
                     throw new System.Exception("The LEDView has been set for a MK-I or II irNetBox but no data for this type has been passed.");
                 }
 
-                ObvaRo.ObvaRo4.OutputPower[] temp = new ObvaRo.ObvaRo4.OutputPower[this.irGroup.MkIIOutputList.Count];
-                this.irGroup.MkIIOutputList.Values.CopyTo(temp, 0);
-                this.ledView.Mk2LedState = temp;
+                ObvaRo.ObvaRo4.OutputPower[] mk2LedState = new ObvaRo.ObvaRo4.OutputPower[this.irGroup.MkIIOutputList.Count];
+                this.irGroup.MkIIOutputList.Values.CopyTo(mk2LedState, 0);
+                this.ledView.Mk2LedState = mk2LedState;
                 this.ledView.HideTrackbar();
             }
 
