@@ -163,11 +163,11 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
         }
 
         private void UpdateWindowTitle() {
-            string str = string.Empty;
+            string extraTitleText = string.Empty;
             if (this.ObvaRo4 is ObvaRo4USBImpl) {
-                str = "USB IRNetBox - ";
+                extraTitleText = "USB IRNetBox - ";
             }
-            this.WinTitleBar.WinIconAndTitle.TitleTextBlock.Text = this.Title = $"{str}{this.ObvaRo4.LocationInformation.Name.Trim()}: Hardware/Firmware Info";
+            this.WinTitleBar.WinIconAndTitle.TitleTextBlock.Text = this.Title = $"{extraTitleText}{this.ObvaRo4.LocationInformation.Name.Trim()}: Hardware/Firmware Info";
         }
 
         private void GetButtonIconData() {
@@ -316,8 +316,8 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
             try {
                 this.ObvaRo4.SetAllIROutputsEnabled(false);
             } catch (Exception exception) {
-                Form father = new ExceptionMessageBox(exception) {Icon = this.appIcon};
-                father.ShowDialog();
+                Form form = new ExceptionMessageBox(exception) {Icon = this.appIcon};
+                form.ShowDialog();
                 this.CloseDlg();
                 return;
             }
@@ -371,8 +371,8 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
                     this.OnStopActions();
                     this.ObvaRo4.SetAllIROutputsEnabled(false);
                 } catch (Exception exception) {
-                    Form father = new ExceptionMessageBox(exception) {Icon = this.appIcon};
-                    father.ShowDialog();
+                    Form form = new ExceptionMessageBox(exception) {Icon = this.appIcon};
+                    form.ShowDialog();
                     this.CloseDlg();
                     return;
                 }
@@ -477,8 +477,8 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
                 this.flashThreadDone = false;
                 this.flashThread = Task.Run(this.FlashLeds);
             } catch (Exception exc) {
-                Form father = new ExceptionMessageBox(exc) {Icon = this.appIcon};
-                father.ShowDialog();
+                Form form = new ExceptionMessageBox(exc) {Icon = this.appIcon};
+                form.ShowDialog();
                 this.CloseDlg();
             }
         }
@@ -495,8 +495,8 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
                 this.flashThread = null;
                 this.ObvaRo4.SetAllIROutputsEnabled(false);
             } catch (Exception exc) {
-                Form father = new ExceptionMessageBox(exc) {Icon = this.appIcon};
-                father.ShowDialog();
+                Form form = new ExceptionMessageBox(exc) {Icon = this.appIcon};
+                form.ShowDialog();
                 this.CloseDlg();
             }
         }
@@ -523,8 +523,8 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
                     }
                 }
             } catch (Exception exc) {
-                Form father = new ExceptionMessageBox(exc) {Icon = this.appIcon};
-                father.ShowDialog();
+                Form form = new ExceptionMessageBox(exc) {Icon = this.appIcon};
+                form.ShowDialog();
                 this.flashThreadDone = true;   // closing waits for it
                 this.CloseDlg();
             } finally {
@@ -538,8 +538,8 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
                 Thread.Sleep(100);
                 this.ObvaRo4.SetAllIROutputsEnabled(false);
             } catch (Exception exc) {
-                Form father = new ExceptionMessageBox(exc) {Icon = this.appIcon};
-                father.ShowDialog();
+                Form form = new ExceptionMessageBox(exc) {Icon = this.appIcon};
+                form.ShowDialog();
                 this.CloseDlg();
             }
         }
@@ -639,11 +639,11 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
                             this.rr4XSHwFwProps.NameChanged -= this.OnNameChanged;
                             this.rr4XSHwFwProps.NameChanged += this.OnNameChanged;
                             this.rr4XSHwFwProps.DeviceName = item.PropValue.ToString();
-                            var str = string.Empty;
+                            var extraTitleText = string.Empty;
                             if (this.ObvaRo4 is ObvaRo4USBImpl) {
-                                str = "USB IRNetBox - ";
+                                extraTitleText = "USB IRNetBox - ";
                             }
-                            this.WinTitleBar.WinIconAndTitle.TitleTextBlock.Text = this.Title = $"{str}{this.rr4XSHwFwProps.DeviceName}: Hardware/Firmware Info";
+                            this.WinTitleBar.WinIconAndTitle.TitleTextBlock.Text = this.Title = $"{extraTitleText}{this.rr4XSHwFwProps.DeviceName}: Hardware/Firmware Info";
                             break;
                     }
                     break;
