@@ -182,7 +182,7 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
                 if (!this.ObvaRo4.LocationInformation.IsFactoryMode) {
                     hwFwProps.GetRr4Info(this.rr4XSHwFwProps);
                     try {
-                        this.latestDeviceTime = Convert.ToDateTime(this.rr4XSHwFwProps.InitialDeviceTime);
+                        this.latestDeviceTime = this.rr4XSHwFwProps.InitialDeviceTime;
                     } catch (Exception) {
                         this.deviceDateTimeError = true;
                     }
@@ -623,8 +623,7 @@ namespace ObvaRo.DeviceManager.ObvaRo4 {
                             this.rr4XSHwFwProps.Clock = new[] {(byte) this.latestDeviceTime.Second, (byte) this.latestDeviceTime.Minute, (byte) this.latestDeviceTime.Hour, (byte) this.latestDeviceTime.Day, (byte) this.latestDeviceTime.Month, byte.Parse(this.latestDeviceTime.ToString("yy"))};
                             this.deviceDateTimeError = false;
                             var propItems = (HwFwPropertyItems) this.propLv.ItemsSource;
-                            RRProp propItem;
-                            propItem = propItems?.SingleOrDefault(i => i.PropType == RRProp.PropTypeEnum.Time);
+                            RRProp propItem = propItems?.SingleOrDefault(i => i.PropType == RRProp.PropTypeEnum.Time);
                             if (propItem == null) {
                                 break;
                             }
