@@ -64,14 +64,14 @@ namespace ObvaRo.DeviceManager.ObvaRo4
         }
 
         /// <summary>From the 13 network bytes of a device: assignment, IP address, subnet mask, gateway.</summary>
-        internal static NetworkProps ToNetworkProps(byte[] rv, string mac)
+        internal static NetworkProps ToNetworkProps(byte[] networkBytes, string mac)
         {
             return new NetworkProps
             {
-                IpAssignment = (NetworkProps.IpEnum)rv[0],
-                IpAddress = new IPAddress(rv.Skip(1).Take(4).ToArray()),
-                SubnetMask = new IPAddress(rv.Skip(5).Take(4).ToArray()),
-                GatewayAddress = new IPAddress(rv.Skip(9).Take(4).ToArray()),
+                IpAssignment = (NetworkProps.IpEnum)networkBytes[0],
+                IpAddress = new IPAddress(networkBytes.Skip(1).Take(4).ToArray()),
+                SubnetMask = new IPAddress(networkBytes.Skip(5).Take(4).ToArray()),
+                GatewayAddress = new IPAddress(networkBytes.Skip(9).Take(4).ToArray()),
                 MacAddress = mac
             };
         }
