@@ -334,7 +334,7 @@ namespace ObvaRo.DeviceManager.RRX
             var items = (HwFwPropertyItems)propLv.ItemsSource;
 
             if (devProps.ProductDescriptor.Pid == ProductDescriptor.ProductId.RF4CE_X &&
-                devProps.IsSecondary == true)
+                devProps.IsSecondary)
             {
                 var ticcFwVerProp = items.SingleOrDefault(i => i.PropType == RRProp.PropTypeEnum.ReadOnly &&
                                                                i.Prop.Equals("TI CC Firmware Version:") && i.PropCat == $"Module Information: {devProps.ModuleId}");

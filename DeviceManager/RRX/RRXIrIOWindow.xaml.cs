@@ -142,7 +142,7 @@ namespace ObvaRo.DeviceManager.RRX
             if (this.irpdo == null) return;
             if (this.irpdo.IRPacket != null && !this.LearnSig)
             {
-                this.CurrentIrSignalLabel.Text = "Using IR signal: " + this.irpdo.DeviceName + "" + " -> " + this.irpdo.IRPacket.Name;
+                this.CurrentIrSignalLabel.Text = "Using IR signal: " + this.irpdo.DeviceName + " -> " + this.irpdo.IRPacket.Name;
             }
             else if (this.irpdo.IRPacket != null && this.LearnSig)
             {

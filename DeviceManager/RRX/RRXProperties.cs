@@ -77,7 +77,7 @@ namespace ObvaRo.DeviceManager.RRX
         [System.ComponentModel.Description ("Which of the IR outputs are switchable between high and low power.")]
         [System.ComponentModel.Category ("Device Information")]
         [PropertyOrder (3)]
-        public string NoHPOutputs => LocationInfo.IsObvaRoX (RrxLocInfo.RRType) == false
+        public string NoHPOutputs => !LocationInfo.IsObvaRoX (RrxLocInfo.RRType)
                                      ? "Unknown"
                                      : $"Outputs 1 to {Rrx.NumIROutputs} - 100 levels";
         
