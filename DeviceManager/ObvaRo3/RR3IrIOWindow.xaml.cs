@@ -289,9 +289,9 @@ namespace ObvaRo.DeviceManager.ObvaRo3
             {
                 SetRr3Props(rr3IrIOProps, item, propCat, prop);
             }
-            catch (Exception args)
+            catch (Exception ex)
             {
-                CustomMessageBox.ShowDialog(args.Message, "Conversion error", CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Error);
+                CustomMessageBox.ShowDialog(ex.Message, "Conversion error", CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Error);
                 ResetListViewValues(rr3IrIOProps, item, propCat, prop);
             }
         }
