@@ -80,7 +80,7 @@ namespace ObvaRo.DeviceManager.FirmwareInstall
             HookUsbPlugEvent(false);
             if (obvaRo.LocationInformation.IsFactoryMode == false)
             {
-                if (LocationInfo.IsObvaRo4(obvaRo.LocationInformation.RRType) == true && // <-------------------- MKIV
+                if (LocationInfo.IsObvaRo4(obvaRo.LocationInformation.RRType) && // <-------------------- MKIV
                     LocationInfo.IsMKIV(obvaRo.LocationInformation.RRType))              // <-------------------- MKIV
                 {
                     ((IObvaRo4_IV)obvaRo).DisplayText("Installing" + new string(' ', 6) + "firmware...");                                        // <-------------------- MKIV
@@ -238,8 +238,8 @@ namespace ObvaRo.DeviceManager.FirmwareInstall
         private static void CompatibilityCheck(DeviceProperties devProps, ZipArchiveEntry file)
         {
             var firmwareInfo = DeserializeXml(file);
-            if (LocationInfo.IsObvaRo4(obvaRo.LocationInformation.RRType) == true &&
-                LocationInfo.IsMKIII(obvaRo.LocationInformation.RRType)      == true) // <-------------------- MKIII
+            if (LocationInfo.IsObvaRo4(obvaRo.LocationInformation.RRType) &&
+                LocationInfo.IsMKIII(obvaRo.LocationInformation.RRType)) // <-------------------- MKIII
             {
                 var flashInfo = GetFlashInfo(obvaRo.LocationInformation, false, null);
                 CompatibilityCheck(firmwareInfo, devProps.ProductDescriptor, flashInfo.FlashId);

@@ -94,14 +94,12 @@ namespace ObvaRo.DeviceManager.FirmwareInstall{
             var versionsXml = prod.Element("Versions");
             if (versionsXml == null) return new UpdateInfo();
 
-            var ui =new UpdateInfo{
+            return new UpdateInfo{
                 Versions = versionsXml.Elements("VersionInfo").Select(v => new UpdateInfo.VersionInfo{
                     Version = ExtractValue(v.Element("Version")),
                     DownloadFile = ExtractValue(v.Element("Download"))
                 }).ToList()
             };
-
-            return ui;
         }
 
         /// <summary>
