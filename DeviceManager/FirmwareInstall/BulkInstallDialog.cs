@@ -139,14 +139,14 @@ namespace ObvaRo.DeviceManager.FirmwareInstall
             switch (fwUpdateSource)
             {
                 case OptionValues.FwUpdateSourceType.DIRECTORY:
-                    var dlgFileFormat = new OpenFileDialog
+                    var openFileDialog = new OpenFileDialog
                     {
                         Filter = @"Zip " + fileFormat + @" files|" + FirmwareVersionUtil.GetFilePrefix(devProps.ProductDescriptor.Pid, devProps.IsSecondary) + @".*." + fileFormat + @".zip",
                         RestoreDirectory = true,
                         Title = @"Select firmware to install"
                     };
-                    var result = dlgFileFormat.ShowDialog();
-                    fileName = dlgFileFormat.FileName;
+                    var result = openFileDialog.ShowDialog();
+                    fileName = openFileDialog.FileName;
                     if (result != DialogResult.OK || fileName == null)
                     {
                         return;

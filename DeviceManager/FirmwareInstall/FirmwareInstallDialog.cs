@@ -235,8 +235,8 @@ namespace ObvaRo.DeviceManager.FirmwareInstall{
                         continue;
                     }
                 }
-                var deviceTypeName = RedRats.Count != 1 ? $"Installation {i + 1}/{RedRats.Count}: {RedRats[i].LocationInformation.Name}" : "Installation";
-                var success = FirmwareInstallation.Run(RedRats[i], this, deviceTypeName, (devProps, zipFileName, fileFormat), doMultiUpdate);
+                var title = RedRats.Count != 1 ? $"Installation {i + 1}/{RedRats.Count}: {RedRats[i].LocationInformation.Name}" : "Installation";
+                var success = FirmwareInstallation.Run(RedRats[i], this, title, (devProps, zipFileName, fileFormat), doMultiUpdate);
                 OnFwInstallCompleted(RedRats[i].LocationInformation.GetUniqueKey(), success);
             }
 
