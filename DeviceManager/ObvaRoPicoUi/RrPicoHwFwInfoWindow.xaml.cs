@@ -200,7 +200,7 @@ namespace ObvaRo.DeviceManager.ObvaRoPicoUi
                         return;
                     }
 
-                    FirmwareInstallation.Run((IObvaRo) this.ObvaRoPico, this, "Installation", (this.devProps, fwFile, fileFormat), false);
+                    FirmwareInstallation.Run(this.ObvaRoPico, this, "Installation", (this.devProps, fwFile, fileFormat), false);
 
                     this.FirmwareInstallCleanup();
                     break;

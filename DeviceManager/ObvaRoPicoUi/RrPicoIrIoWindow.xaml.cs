@@ -313,13 +313,13 @@ namespace ObvaRo.DeviceManager.ObvaRoPicoUi {
                     item.PropValue = rrPicoIrIoProps.LengthDelta.ToString();
                     break;
                 case rrPicoIrIoProp.MaxNumberOfLengths:
-                    item.PropValue = rrPicoIrIoProps.MaxLengths.ToString(); ;
+                    item.PropValue = rrPicoIrIoProps.MaxLengths.ToString();
                     break;
                 case rrPicoIrIoProp.MinimumPauseSize:
-                    item.PropValue = rrPicoIrIoProps.MinPauseSize.ToString("F1"); ;
+                    item.PropValue = rrPicoIrIoProps.MinPauseSize.ToString("F1");
                     break;
                 case rrPicoIrIoProp.NoOfPeriodsForModFreq:
-                    item.PropValue = rrPicoIrIoProps.PeriodsForModFreq.ToString(); ;
+                    item.PropValue = rrPicoIrIoProps.PeriodsForModFreq.ToString();
                     break;
                 case rrPicoIrIoProp.SignalMemorySize:
                     item.PropValue = rrPicoIrIoProps.SignalMemSize.ToString();
