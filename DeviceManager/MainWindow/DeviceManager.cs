@@ -89,8 +89,8 @@ namespace ObvaRo.DeviceManager.MainWindow
             options                                         = new OptionValues();
             nonRrXPortSearch                                = options.NonRRSearch;
 
-            var win = new Task(() => { SearchForRRs(true, true); });
-            win.Start(TaskScheduler.FromCurrentSynchronizationContext());
+            var search = new Task(() => { SearchForRRs(true, true); });
+            search.Start(TaskScheduler.FromCurrentSynchronizationContext());
 
             TargetInfo targetInfo = new TargetInfo();
 
@@ -470,9 +470,9 @@ namespace ObvaRo.DeviceManager.MainWindow
             catch (AggregateException ex)
             {
                 // Likely to be a problem in establishing the network connection - detect this, otherwise unexpected exception message will appear
-                if (currentLocationInfo is ObvaRoXIpLocationInfo ip)
+                if (currentLocationInfo is ObvaRoXIpLocationInfo rrxIpLocInfo)
                 {
-                    NetworkConnectionFailure(ip,
+                    NetworkConnectionFailure(rrxIpLocInfo,
                         "Error when trying to read firmware information. The device may be in use by another application.");
                 }
                 else
@@ -808,14 +808,14 @@ namespace ObvaRo.DeviceManager.MainWindow
             }
             else
             {
-                var w = hwFwInfoWins.Cast<DictionaryEntry>().SingleOrDefault(item => item.Key.Equals(sn.ToString())).Value as ModAdptHwFwInfoWindow;
-                w?.CloseDlg();
+                var modAdptWin = hwFwInfoWins.Cast<DictionaryEntry>().SingleOrDefault(item => item.Key.Equals(sn.ToString())).Value as ModAdptHwFwInfoWindow;
+                modAdptWin?.CloseDlg();
             }
-            var w2 = irIOWins.Cast<DictionaryEntry>().SingleOrDefault(item => item.Key.Equals(sn.ToString())).Value as RRXIrIOWindow;
-            if (w2 == null)
+            var rrxIrIoWin = irIOWins.Cast<DictionaryEntry>().SingleOrDefault(item => item.Key.Equals(sn.ToString())).Value as RRXIrIOWindow;
+            if (rrxIrIoWin == null)
                 return;
             rrxUnplugged = true;
-            w2.CloseDlg();
+            rrxIrIoWin.CloseDlg();
             rrxUnplugged = false;
         }
 
@@ -842,24 +842,24 @@ namespace ObvaRo.DeviceManager.MainWindow
         {
             object[] keys = new object[irIOWins.Count];
             irIOWins.Keys.CopyTo(keys, 0);
-            foreach (var rr4Win in keys.Select(w => irIOWins[w]))
+            foreach (var irIoWin in keys.Select(key => irIOWins[key]))
             {
-                if (rr4Win is RR4IrIOWindow w)
+                if (irIoWin is RR4IrIOWindow w)
                   w.CloseDlg();
                 else
                 {
-                    if (rr4Win is RRXIrIOWindow rrxWin)
+                    if (irIoWin is RRXIrIOWindow rrxWin)
                         rrxWin.CloseDlg();
                     else
                     {
-                        if (rr4Win is RR3IrIOWindow rr3Win)
+                        if (irIoWin is RR3IrIOWindow rr3Win)
                             rr3Win.CloseDlg();
                     }
                 }
             }
             keys = new object[hwFwInfoWins.Count];
             hwFwInfoWins.Keys.CopyTo(keys, 0);
-            foreach (var win in keys.Select(w => hwFwInfoWins[w]))
+            foreach (var win in keys.Select(key => hwFwInfoWins[key]))
             {
                 if (win is RR4HwFwInfoWindow w)
                     w.CloseDlg();
@@ -1311,8 +1311,8 @@ namespace ObvaRo.DeviceManager.MainWindow
         private void SetIpViaMacMenuItemClick(object sender, EventArgs e)
         {
             if (DeviceWindowOpen) CloseAllWindows();
-            IPConfigDialog pwdDlg = new IPConfigDialog();
-            if (pwdDlg.ShowDialog() != DialogResult.OK)
+            IPConfigDialog ipConfigDlg = new IPConfigDialog();
+            if (ipConfigDlg.ShowDialog() != DialogResult.OK)
                 return;
 
             pbDlg = new ProgressBarDialog(this, "Device Search", "Currently preparing for new device search...", false );
