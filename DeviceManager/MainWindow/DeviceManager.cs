@@ -1054,57 +1054,57 @@ namespace ObvaRo.DeviceManager.MainWindow
         /// </summary>
         private void IrInputOutputWinClosed(object sender, EventArgs e)
         {
-            if (sender is RR3IrIOWindow w1)
+            if (sender is RR3IrIOWindow rr3Win)
             {
                 // close RR3 Input/Output window
-                string key = w1.ObvaRo3.LocationInformation.GetUniqueKey();
+                string key = rr3Win.ObvaRo3.LocationInformation.GetUniqueKey();
                 irIOWins.Remove(key);
-                if (w1.irpdo == null)
+                if (rr3Win.irpdo == null)
                     return;
-                Irpdo = w1.irpdo;
-                learnedIrSig = w1.learnSig;
+                Irpdo = rr3Win.irpdo;
+                learnedIrSig = rr3Win.learnSig;
             }
             else
             {
-                if (sender is RR4IrIOWindow w2)
+                if (sender is RR4IrIOWindow rr4Win)
                 {
                     // close RR4 Input/Output window
-                    string key = w2.ObvaRo4.LocationInformation.GetUniqueKey();
+                    string key = rr4Win.ObvaRo4.LocationInformation.GetUniqueKey();
                     irIOWins.Remove(key);
-                    if (w2.irpdo != null)
+                    if (rr4Win.irpdo != null)
                     {
-                        Irpdo = w2.irpdo;
-                        learnedIrSig = w2.LearnSig;
+                        Irpdo = rr4Win.irpdo;
+                        learnedIrSig = rr4Win.LearnSig;
                     }
                     // Only disconnect from the device if there are no open firmware windows
                     if (!hwFwInfoWins.Contains(key))
                     {
-                        if (w2.ObvaRo4.IsConnected())
+                        if (rr4Win.ObvaRo4.IsConnected())
                         {
-                            w2.ObvaRo4.Disconnect();
+                            rr4Win.ObvaRo4.Disconnect();
                         }
                     }
                 }
                 else
                 {
-                    if (sender is RRXIrIOWindow w3)
+                    if (sender is RRXIrIOWindow rrxWin)
                     {
                         // close ObvaRoX Input/Output window
-                        string key = w3.ObvaRoX.LocationInformation.GetUniqueKey();
+                        string key = rrxWin.ObvaRoX.LocationInformation.GetUniqueKey();
                         irIOWins.Remove(key);
-                        if (w3.irpdo != null)
+                        if (rrxWin.irpdo != null)
                         {
-                            Irpdo = w3.irpdo;
-                            learnedIrSig = w3.LearnSig;
+                            Irpdo = rrxWin.irpdo;
+                            learnedIrSig = rrxWin.LearnSig;
                         }
                         // Only disconnect from the device if there are no open firmware windows
                         if (!hwFwInfoWins.Contains(key))
                         {
-                            if (w3.ObvaRoX.IsConnected())
+                            if (rrxWin.ObvaRoX.IsConnected())
                             {
                                 if (!rrxUnplugged)
                                 {
-                                    w3.ObvaRoX.Disconnect();
+                                    rrxWin.ObvaRoX.Disconnect();
                                 }
                             }
                         }
@@ -1118,28 +1118,28 @@ namespace ObvaRo.DeviceManager.MainWindow
         /// </summary>
         private void HwFwInfoWinClosed(object sender, EventArgs e)
         {
-            if (sender is RR4HwFwInfoWindow w1)
+            if (sender is RR4HwFwInfoWindow rr4Win)
             {
-                string id = w1.ObvaRo4.LocationInformation.GetUniqueKey();
+                string id = rr4Win.ObvaRo4.LocationInformation.GetUniqueKey();
                 hwFwInfoWins.Remove(id);
                 // Only disconnect from the device if there are no open Input/Output windows
                 if (!irIOWins.Contains(id))
                 {
-                    if (w1.ObvaRo4.IsConnected())
+                    if (rr4Win.ObvaRo4.IsConnected())
                     {
-                        w1.ObvaRo4.Disconnect();
+                        rr4Win.ObvaRo4.Disconnect();
                     }
                 }
-                if (!w1.DeviceReset)
+                if (!rr4Win.DeviceReset)
                     return;
 
                 if (irIOWins.Count > 0)
                 {
-                    DictionaryEntry op = irIOWins.Cast<DictionaryEntry>().SingleOrDefault(item => item.Key.Equals(id));
-                    (op.Value as RR4IrIOWindow)?.CloseDlg();
+                    DictionaryEntry irIoEntry = irIOWins.Cast<DictionaryEntry>().SingleOrDefault(item => item.Key.Equals(id));
+                    (irIoEntry.Value as RR4IrIOWindow)?.CloseDlg();
                 }
                 pbDlg = new ProgressBarDialog(this, "Device Restart", "Waiting for restart...", false);
-                pbDlg.RunWait(LocationInfo.IsMKIV(w1.ObvaRo4.LocationInformation.RRType)?15000:10000);
+                pbDlg.RunWait(LocationInfo.IsMKIV(rr4Win.ObvaRo4.LocationInformation.RRType)?15000:10000);
                 pbDlg.ShowDialog();
 
 
@@ -1147,42 +1147,42 @@ namespace ObvaRo.DeviceManager.MainWindow
             }
             else
             {
-                if (sender is RRXHwFwInfoWindow w3)
+                if (sender is RRXHwFwInfoWindow rrxWin)
                 {
-                    string id = w3.ObvaRoX.LocationInformation.GetUniqueKey();
+                    string id = rrxWin.ObvaRoX.LocationInformation.GetUniqueKey();
                     hwFwInfoWins.Remove(id);
                     // Only disconnect from the device if there are no open Input/Output windows
                     if (!irIOWins.Contains(id))
                     {
-                        if (w3.ObvaRoX.IsConnected())
+                        if (rrxWin.ObvaRoX.IsConnected())
                         {
                             if (!rrxUnplugged)
                             {
-                                w3.ObvaRoX.Disconnect();
+                                rrxWin.ObvaRoX.Disconnect();
                             }
                         }
                     }
-                    if (!w3.DeviceReset)
+                    if (!rrxWin.DeviceReset)
                         return;
 
                     if (irIOWins.Count > 0)
                     {
-                        DictionaryEntry op = irIOWins.Cast<DictionaryEntry>().SingleOrDefault(item => item.Key.Equals(id));
-                        (op.Value as RRXIrIOWindow)?.CloseDlg();
+                        DictionaryEntry irIoEntry = irIOWins.Cast<DictionaryEntry>().SingleOrDefault(item => item.Key.Equals(id));
+                        (irIoEntry.Value as RRXIrIOWindow)?.CloseDlg();
                     }
 
-                    if (w3.ObvaRoX.CommMethod == ObvaRoX.CommMethodEnum.USB)
+                    if (rrxWin.ObvaRoX.CommMethod == ObvaRoX.CommMethodEnum.USB)
                         Thread.Sleep(2000);
 
                     NewDeviceSearch();
                 }
                 else
                 {
-                    if (sender is ModAdptHwFwInfoWindow w2)
+                    if (sender is ModAdptHwFwInfoWindow modAdptWin)
                     {
-                        string id = w2.ModuleAdaptor.LocationInformation.GetUniqueKey();
+                        string id = modAdptWin.ModuleAdaptor.LocationInformation.GetUniqueKey();
                         hwFwInfoWins.Remove(id);
-                        w2.ModuleAdaptor.Disconnect();
+                        modAdptWin.ModuleAdaptor.Disconnect();
                     }
                 }
             }
