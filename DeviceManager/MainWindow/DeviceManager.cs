@@ -29,7 +29,6 @@ using ObvaRo.DeviceManager.ObvaRo3;
 using ObvaRo.DeviceManager.ObvaRo4;
 using ObvaRo.DeviceManager.RRX;
 using ObvaRo.Gui.SoftwareUpdate;
-using ObvaRo.ModuleApi.Module.Target;
 using ObvaRo.StreamIO;
 using ObvaRo.USB;
 using ObvaRo.USB.Xmos;
@@ -91,8 +90,6 @@ namespace ObvaRo.DeviceManager.MainWindow
 
             var search = new Task(() => { SearchForRRs(true, true); });
             search.Start(TaskScheduler.FromCurrentSynchronizationContext());
-
-            TargetInfo targetInfo = new TargetInfo();
 
             DoSoftwareUpdateSearch(true);
         }
@@ -1243,8 +1240,7 @@ namespace ObvaRo.DeviceManager.MainWindow
             bw.DoWork += (_, __) =>
             {
                 //Try to obtain a ObvaRo4 object at the IP address
-                LocationInfo locInfo    = FindObvaRoAtIp(IPAddress.Parse(ipDlg.IPAddressString));
-                foundLocInfo = locInfo as ObvaRo4IpLocationInfo;
+                foundLocInfo = FindObvaRoAtIp(IPAddress.Parse(ipDlg.IPAddressString)) as ObvaRo4IpLocationInfo;
             };
             bw.RunWorkerCompleted += (_, __) =>
             {
@@ -1572,7 +1568,7 @@ namespace ObvaRo.DeviceManager.MainWindow
 
             // Check with the user if it's not a ObvaRo XPort
             string errmsg = "It is not possible for Device Manager to verify that this XPort is part of an irNetBox and not some other hardware.\n\n" + 
-                "Please verify that the device with the IP number " + ((ObvaRo4IpLocationInfo) locInfo).IPAddress + " is an irNetBox.\n\n" + 
+                "Please verify that the device with the IP number " + locInfo.IPAddress + " is an irNetBox.\n\n" + 
                 "Attempting to change the configuration of a device which is not an irNetBox may cause it to stop working.\n\n" + 
                 "Do you want to continue?";
 

@@ -102,11 +102,3 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth
         }
     }
 }
-
-namespace ObvaRo.ModuleApi.Module.Target
-{
-    /// <summary>Module target information; the program only creates one.</summary>
-    public class TargetInfo
-    {
-    }
-}
