@@ -1,4 +1,4 @@
-// Firmware update jobs (issue 5): BulkInstallDialog, FirmwareInstallDialog and FirmwareInstallation onto simulated devices.
+// Firmware update jobs: BulkInstallDialog, FirmwareInstallDialog and FirmwareInstallation onto simulated devices.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
